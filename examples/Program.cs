@@ -29,6 +29,10 @@ public static class Program
         IExampleScene scene = null;
         switch (args.Length > 0 ? args[0] : "")
         {
+            case "catapult": scene = new CatapultScene(); break;
+            case "ui": scene = new UiScene(); break;
+            case "idle": scene = new IdleScene(); break;
+            case "standalone": scene = new StandaloneScene(); break;
         }
 
         if (scene == null)

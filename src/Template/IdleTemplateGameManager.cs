@@ -543,6 +543,7 @@ namespace Template
             if (duration > 0)
             {
                 var reward = UpdateOfflineEarnings(OfflineTime, duration);
+                LogCurrencySource("Offline", duration.ToString(), reward.Amount);
 
                 if (duration >= Globals.minimumOfflineTime)
                 {
@@ -552,7 +553,6 @@ namespace Template
                 {
                     reward.Release();
                 }
-                LogCurrencySource("Offline", duration.ToString(), reward.Amount);
             }
         }
 

@@ -1,0 +1,224 @@
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using DallaVo.Catapult.Managers;
+using DallaVo.Catapult.Views;
+using TMPro;
+using UnityEngine;
+
+/// <summary>
+/// The catapult scene as its Unity scene would hold it. The catapult stands at (0, 0, -40) facing
+/// +z; enemies spawn along z = 20 and walk towards the line z = -13, where a full drag's shot lands;
+/// the brick castle stands at (-10, 0, -28). Art is blank placeholders.
+/// </summary>
+public class CatapultScene : IExampleScene
+{
+    /// <summary>The parts that commands and tests reach.</summary>
+    public CameraManager cameraManager;
+    public CatapultController catapult;
+    public TextMeshProUGUI scoreLabel;
+    public BlockTarget castle;
+    public MeshFilter castleMesh;
+    public GameObject projectilePrefab;
+    public GameObject[] enemyPrefabs;
+
+    private Vector2 mouse;
+
+    /// <summary>Makes the scene's objects, components and inspector values.</summary>
+    public void Build()
+    {
+        // A fixed seed, so that the example's enemies come the same way every time.
+        Random.InitState(7);
+        var blank = new Material(null);
+
+        var cameraOne = Make("Camera One", null, new Vector3(0f, 12f, -52f)).AddComponent<Camera>();
+        cameraOne.transform.localEulerAngles = new Vector3(20f, 0f, 0f);
+        var cameraTwo = Make("Camera Two", null, new Vector3(22f, 14f, -48f)).AddComponent<Camera>();
+        cameraTwo.transform.localEulerAngles = new Vector3(25f, -30f, 0f);
+        cameraTwo.enabled = false;
+        this.cameraManager = Make("CameraManager", null, Vector3.zero).AddComponent<CameraManager>();
+        Set(this.cameraManager, "cameraOne", cameraOne);
+        Set(this.cameraManager, "cameraTwo", cameraTwo);
+
+        Set(Make("InputManager", null, Vector3.zero).AddComponent<InputManager>(), "joystickLength", 300f);
+        Make("EnvironmentManager", null, Vector3.zero).AddComponent<EnvironmentManager>();
+        Make("Ground", null, new Vector3(0f, -5f, 0f)).AddComponent<BoxCollider>().size = new Vector3(400f, 10f, 400f);
+
+        // The projectile leaves the arm's tip, 4 above the ground, at 45 degrees upwards.
+        var explosion = Engine.Prefab("Explosion");
+        Set(explosion.AddComponent<AutoDestroy>(), "delay", 2f);
+        this.projectilePrefab = Engine.Prefab("Projectile");
+        this.projectilePrefab.layer = 10;
+        this.projectilePrefab.AddComponent<Rigidbody>().isKinematic = true;
+        this.projectilePrefab.AddComponent<SphereCollider>().radius = 0.5f;
+        this.projectilePrefab.AddComponent<MeshRenderer>().sharedMaterial = blank;
+        Set(this.projectilePrefab.AddComponent<Projectile>(), "explosionParticles", explosion);
+
+        var catapultObject = Make("Catapult", null, new Vector3(0f, 0f, -40f));
+        var arm = Make("Arm", catapultObject.transform, new Vector3(0f, 1f, 0f));
+        var point = Make("ProjectilePoint", arm.transform, new Vector3(0f, 3f, 0f));
+        point.transform.localEulerAngles = new Vector3(-45f, 0f, 0f);
+        var guide = Make("Guide", catapultObject.transform, new Vector3(0f, 0.1f, 1f));
+        this.catapult = catapultObject.AddComponent<CatapultController>();
+        Set(this.catapult, "minimumArmExtension", Vector3.zero);
+        Set(this.catapult, "maximumArmExtension", new Vector3(-70f, 0f, 0f));
+        Set(this.catapult, "yawDegreeLimit", 30f);
+        // Power runs 5000..80000 over a 300-pixel drag: past the 25000 threshold from 80 pixels.
+        Set(this.catapult, "minimumPower", 5000f);
+        Set(this.catapult, "maximumPower", 80000f);
+        Set(this.catapult, "projectilePrefab", this.projectilePrefab);
+        Set(this.catapult, "catapultArm", arm.transform);
+        Set(this.catapult, "projectileTransform", point.transform);
+        Set(this.catapult, "guide", guide.transform);
+
+        this.enemyPrefabs = new[]
+        {
+            Enemy("Grunt", 1f, new Color(0.8f, 0.2f, 0.2f), blank),
+            Enemy("Brute", 1.5f, new Color(0.4f, 0.1f, 0.5f), blank)
+        };
+        var enemyManager = Make("EnemyManager", null, Vector3.zero).AddComponent<EnemyManager>();
+        Set(enemyManager, "spawnRate", 1.5f);
+        Set(enemyManager, "maxEnemies", 20);
+        Set(enemyManager, "spawnArea", Make("SpawnArea", null, new Vector3(0f, 1f, 20f)).transform);
+        Set(enemyManager, "enemyPrefabs", this.enemyPrefabs);
+
+        var canvas = Make("Canvas", null, Vector3.zero);
+        this.scoreLabel = Make("ScoreText", canvas.transform, Vector3.zero).AddComponent<TextMeshProUGUI>();
+        Set(this.scoreLabel.gameObject.AddComponent<ScoreText>(), "text", this.scoreLabel);
+
+        this.BuildCastle(blank);
+    }
+
+    /// <summary>press X Y, drag X Y and release move the mouse for one frame; camera 1|2 switches.</summary>
+    public bool Command(string[] words)
+    {
+        switch (words[0])
+        {
+            case "press":
+            case "drag":
+                if (words.Length < 3)
+                {
+                    return false;
+                }
+                this.mouse = new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+                Input.SetMouse(this.mouse, true);
+                break;
+            case "release":
+                Input.SetMouse(this.mouse, false);
+                break;
+            case "camera":
+                this.cameraManager.TogglePerspectiveCamera(words.Length > 1 && words[1] == "2");
+                break;
+            default:
+                return false;
+        }
+        Engine.Frame();
+        return true;
+    }
+
+    /// <summary>Prints the score, the enemies, the projectiles in flight and the castle.</summary>
+    public void Print(TextWriter output)
+    {
+        output.WriteLine("score: " + this.scoreLabel.text);
+        var enemies = Object.FindObjectsOfType<EnemyController>();
+        int alive = System.Array.FindAll(enemies, e => e.IsAlive()).Length;
+        output.WriteLine("enemies: " + alive + " alive, " + (enemies.Length - alive) + " dead");
+        foreach (var enemy in enemies)
+        {
+            var head = System.Array.Find(enemy.GetComponentsInChildren<Rigidbody>(), r => r.name == "Head");
+            output.WriteLine(enemy.IsAlive()
+                ? "  " + enemy.name + " walking at " + enemy.transform.position
+                : "  " + enemy.name + " dead, thrown: head at " + head.transform.position);
+        }
+        foreach (var projectile in Object.FindObjectsOfType<Projectile>())
+        {
+            if (!projectile.GetComponent<Rigidbody>().isKinematic)
+            {
+                output.WriteLine("projectile in flight at " + projectile.transform.position);
+            }
+        }
+        int bricks = System.Array.FindAll(Object.FindObjectsOfType<Brick>(), b => b.GetComponent<Rigidbody>().isKinematic).Length;
+        output.WriteLine("bricks standing: " + bricks);
+    }
+
+    // A closed cube 4 wide and 4 high whose front faces look outwards; BlockTarget fills it with
+    // bricks of size 1 and colours a debug cube at every grid point.
+    private void BuildCastle(Material blank)
+    {
+        var castleObject = Make("Castle", null, new Vector3(-10f, 0f, -28f));
+        var meshObject = Make("CastleMesh", castleObject.transform, Vector3.zero);
+        var mesh = new Mesh();
+        mesh.name = "Castle";
+        var corners = new Vector3[8];
+        for (int i = 0; i < 8; i++)
+        {
+            corners[i] = new Vector3((i & 1) == 0 ? -2f : 2f, (i & 2) == 0 ? 0f : 4f, (i & 4) == 0 ? -2f : 2f);
+        }
+        mesh.vertices = corners;
+        mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7 };
+        mesh.RecalculateBounds();
+        this.castleMesh = meshObject.AddComponent<MeshFilter>();
+        this.castleMesh.sharedMesh = mesh;
+        var meshCollider = meshObject.AddComponent<MeshCollider>();
+        meshCollider.sharedMesh = mesh;
+        meshObject.AddComponent<MeshRenderer>().sharedMaterial = blank;
+
+        var brick = Engine.Prefab("Brick");
+        brick.AddComponent<Rigidbody>().isKinematic = true;
+        brick.AddComponent<BoxCollider>();
+        brick.AddComponent<MeshRenderer>().sharedMaterial = blank;
+        brick.AddComponent<Brick>();
+        var debugCube = Engine.Prefab("DebugCube");
+        var cube = debugCube.AddComponent<DebugCube>();
+        var cubeRenderer = debugCube.AddComponent<MeshRenderer>();
+        cubeRenderer.sharedMaterial = blank;
+        Set(cube, "renderer", cubeRenderer);
+        Set(cube, "activeColour", new Color(0f, 1f, 0f, 0.3f));
+        Set(cube, "inactiveColour", new Color(1f, 0f, 0f, 0.1f));
+
+        this.castle = castleObject.AddComponent<BlockTarget>();
+        Set(this.castle, "meshToBlockify", this.castleMesh);
+        Set(this.castle, "meshCollider", meshCollider);
+        Set(this.castle, "brickPrefab", brick);
+        Set(this.castle, "debugCubePrefab", debugCube);
+        Set(this.castle, "debugCubeParent", Make("DebugCubes", castleObject.transform, Vector3.zero).transform);
+        Set(this.castle, "brickParent", Make("Bricks", castleObject.transform, Vector3.zero).transform);
+        Set(this.castle, "blockScale", 1);
+    }
+
+    // An enemy 2 x size high standing on its feet at y = 0 when spawned at y = 1, with a head and
+    // hip joint that go limp when it dies.
+    private static GameObject Enemy(string name, float size, Color colour, Material blank)
+    {
+        var enemy = Engine.Prefab(name);
+        enemy.AddComponent<Rigidbody>().mass = 70f;
+        enemy.AddComponent<BoxCollider>().size = new Vector3(size, 2f * size, size);
+        var model = Make("Model", enemy.transform, Vector3.zero);
+        model.AddComponent<Animator>();
+        var material = new Material(blank);
+        material.color = colour;
+        model.AddComponent<MeshRenderer>().sharedMaterial = material;
+        var head = Make("Head", enemy.transform, new Vector3(0f, 0.7f * size, 0f));
+        head.AddComponent<Rigidbody>().mass = 5f;
+        head.AddComponent<SphereCollider>().radius = 0.3f * size;
+        var hips = Make("Hips", enemy.transform, new Vector3(0f, -0.3f * size, 0f));
+        hips.AddComponent<Rigidbody>().mass = 5f;
+        hips.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.6f, 0.4f) * size;
+        enemy.AddComponent<EnemyController>();
+        return enemy;
+    }
+
+    private static GameObject Make(string name, Transform parent, Vector3 localPosition)
+    {
+        var made = new GameObject(name);
+        made.transform.SetParent(parent, false);
+        made.transform.localPosition = localPosition;
+        return made;
+    }
+
+    // Sets a private [SerializeField] field, as the inspector does.
+    private static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    }
+}

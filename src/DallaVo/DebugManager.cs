@@ -1,0 +1,67 @@
+using System;
+using System.Globalization;
+using System.Reflection;
+using UnityEngine;
+
+namespace DallaVo
+{
+    /// <summary>
+    /// The debug menu: members marked with an Option appear under its path and can be set on the
+    /// live objects that have them.
+    /// </summary>
+    public static class DebugManager
+    {
+        #region public
+        /// <summary>
+        /// How the debug menu shows an option.
+        /// </summary>
+        [Flags]
+        public enum OptionFlag
+        {
+            None = 0,
+            /// <summary>The menu sets the value but does not show it.</summary>
+            HideValue = 1 << 0
+        }
+
+        /// <summary>
+        /// Puts a property in the debug menu under a path such as "Idle Template/Add Money".
+        /// </summary>
+        [AttributeUsage(AttributeTargets.Property)]
+        public class OptionAttribute : Attribute
+        {
+            public readonly string path;
+
+            public readonly OptionFlag flags;
+
+            public OptionAttribute(string path, OptionFlag flags = OptionFlag.None)
+            {
+                this.path = path;
+                this.flags = flags;
+            }
+        }
+
+        /// <summary>
+        /// Sets the option at the path on every live behaviour that has it, as the menu does when a
+        /// value is entered; returns how many were set.
+        /// </summary>
+        public static int SetOption(string path, string value)
+        {
+            var count = 0;
+            foreach (var behaviour in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+            {
+                foreach (var property in behaviour.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    var option = property.GetCustomAttribute<OptionAttribute>();
+                    if (option != null && option.path == path)
+                    {
+                        property.SetValue(behaviour, Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture));
+                        Debug.Log("debug: " + path + (option.flags.HasFlag(OptionFlag.HideValue) ? "" : " = " + value));
+                        count++;
+                    }
+                }
+            }
+            return count;
+        }
+        #endregion
+    }
+}
