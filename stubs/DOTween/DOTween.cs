@@ -47,11 +47,9 @@ namespace DG.Tweening
     {
         private static readonly List<Tween> running = new List<Tween>();
 
-        public static int KillAll()
+        public static void KillAll()
         {
-            int count = running.Count;
             running.Clear();
-            return count;
         }
 
         internal static Tweener Start(object target, float duration, Action<float> apply)

@@ -32,10 +32,6 @@ namespace UnityEngine
 
         internal static Bounds Around(Vector3[] points)
         {
-            if (points.Length == 0)
-            {
-                return new Bounds();
-            }
             Vector3 a = points[0], b = points[0];
             foreach (var p in points)
             {
@@ -82,7 +78,7 @@ namespace UnityEngine
         }
     }
 
-    public class Collider : Component
+    public abstract class Collider : Component
     {
         public bool enabled = true;
 
@@ -90,21 +86,7 @@ namespace UnityEngine
 
         public Bounds bounds { get { return Bounds.Around(this.WorldPoints()); } }
 
-        internal virtual Vector3[] WorldPoints()
-        {
-            return new Vector3[] { this.transform.position };
-        }
-
-        internal Vector3[] Corners(Vector3 center, Vector3 size)
-        {
-            var points = new Vector3[8];
-            for (int i = 0; i < 8; i++)
-            {
-                var corner = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
-                points[i] = this.transform.TransformPoint(center + Vector3.Scale(corner, size));
-            }
-            return points;
-        }
+        internal abstract Vector3[] WorldPoints();
 
         // Box and sphere colliders are hit by their bounds, from outside only.
         internal virtual bool Cast(Vector3 origin, Vector3 direction, out Vector3 point, out Vector3 normal)
@@ -144,7 +126,13 @@ namespace UnityEngine
 
         internal override Vector3[] WorldPoints()
         {
-            return this.Corners(this.center, this.size);
+            var points = new Vector3[8];
+            for (int i = 0; i < 8; i++)
+            {
+                var corner = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
+                points[i] = this.transform.TransformPoint(this.center + Vector3.Scale(corner, this.size));
+            }
+            return points;
         }
     }
 
