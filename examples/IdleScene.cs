@@ -24,6 +24,8 @@ public class IdleScene : IExampleScene
 
     public UiDataPanelIdleMainMenu Panel => UnityEngine.Object.FindObjectOfType<UiDataPanelIdleMainMenu>();
 
+    private MetaDataStorageIdleBoostOpportunity.Type? boost;
+
     public void Build()
     {
         Engine.Scenes["uiscene_idle"] = () =>
@@ -37,6 +39,8 @@ public class IdleScene : IExampleScene
             data.currencyText.animateCountDataStorage.duration = 0;
         };
         Initialiser = new GameObject("IdleScene").AddComponent<GameIdleTemplateInitialiser>();
+        GameManager.BoostHasStarted += type => boost = type;
+        GameManager.BoostHasEnded += type => boost = null;
     }
 
     public bool Command(string[] words)
@@ -83,6 +87,7 @@ public class IdleScene : IExampleScene
             + (panel.levelUpSelector.CurrentBooleanState ? "  [level up]" : "")
             + "  world " + GameManager.World);
         output.WriteLine("menu: " + state + Popup(panel, state));
+        PrintOpportunities(output, panel);
         PrintList(output, panel, panel.bottomMenuList);
         var list = state == MenuState.UpgradeMenu1 ? panel.sideMenu1List
             : state == MenuState.UpgradeMenu2 ? panel.sideMenu2List
@@ -178,6 +183,43 @@ public class IdleScene : IExampleScene
                 return "  popup: reward " + panel.reward.rewardText.Text;
         }
         return "";
+    }
+
+    /// <summary>
+    /// The opportunity offers on screen with the buttons that take them, a running multiplier's
+    /// timer, a running boost's progress and the game's multipliers while either runs.
+    /// </summary>
+    private void PrintOpportunities(TextWriter output, UiDataPanelIdleMainMenu panel)
+    {
+        if (panel.multiplierAdvertLayoutElement.expanded.Value)
+        {
+            output.WriteLine("offer: income x" + panel.multiplierAdvertRewardText.Text + " for "
+                + panel.multiplierAdvertDuration.Duration + " s  [multiplierAdvertButton]");
+        }
+        if (panel.boostAdvertLayoutElement.expanded.Value)
+        {
+            output.WriteLine("offer: " + panel.boostAdvertSelector.CurrentState + " boost x" + panel.boostMultiplierText.Text + "  [boostAdvertButton]");
+        }
+        if (panel.bounceAdvertSelector.CurrentBooleanState && panel.bounceAdvertButton.pressEnabled.Value)
+        {
+            output.WriteLine("offer: random reward  [bounceAdvertButton]");
+        }
+        if (panel.multiplierTimerLayoutElement.expanded.Value)
+        {
+            output.WriteLine("multiplier: income x" + panel.multiplierAdvertTimerRewardText.Text + ", "
+                + Math.Max(0, panel.multiplierTimer.EndTime - BaseTemplateGameManager.EpochSeconds) + " s left");
+        }
+        if (boost != null)
+        {
+            output.WriteLine("boost: " + boost + " x" + panel.boostMultiplierText.Text + ", "
+                + (int)Math.Round(panel.boostProgress.Progress * 100) + "%");
+        }
+        var opportunities = GameManager.OpportunityManager;
+        if (opportunities.MultiplierAccepted || boost != null)
+        {
+            output.WriteLine("in effect: income x" + opportunities.ProductMultiplier + ", XP x" + opportunities.XpMultiplier
+                + ", speed x" + GameManager.SpeedBoostMultiplier);
+        }
     }
 
     private static void PrintList(TextWriter output, UiDataPanelIdleMainMenu panel, UiDataStorageNodeList list)

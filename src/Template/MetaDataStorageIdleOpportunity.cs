@@ -3,7 +3,8 @@ using System;
 namespace Template
 {
     /// <summary>
-    /// A timed offer: its multiplier and how many seconds it runs.
+    /// A timed offer: its multiplier, how many seconds it runs, how many seconds of play pass before
+    /// it is offered (after the previous offer of its kind) and how many it stays on offer.
     /// </summary>
     [Serializable]
     public class MetaDataStorageIdleOpportunity
@@ -11,6 +12,10 @@ namespace Template
         public double multiplier;
 
         public int duration;
+
+        public float delay;
+
+        public float offerTime;
     }
 
     /// <summary>
