@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -5,13 +6,18 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts on an empty scene with a PlayerPrefs file of its own.
+/// Each test starts on an empty scene with a PlayerPrefs file of its own, removed afterwards.
 /// </summary>
-public abstract class SceneTest
+public abstract class SceneTest : IDisposable
 {
     protected SceneTest()
     {
         PlayerPrefs.path = Path.GetTempFileName();
         Engine.Reset();
+    }
+
+    public void Dispose()
+    {
+        File.Delete(PlayerPrefs.path);
     }
 }
