@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 using DallaVo.Catapult.Managers;
 using DallaVo.Catapult.Views;
 using TMPro;
@@ -8,8 +7,8 @@ using UnityEngine;
 
 /// <summary>
 /// The catapult scene as its Unity scene would hold it. The catapult stands at (0, 0, -40) facing
-/// +z; enemies spawn along z = 20 and walk towards the line z = -13, where a full drag's shot lands;
-/// the brick castle stands at (-10, 0, -28). Art is blank placeholders.
+/// +z; enemies spawn along z = 20 and walk towards the line z = -13; a full drag's shot lands near
+/// z = -16.5; the brick castle stands at (-10, 0, -28). Art is blank placeholders.
 /// </summary>
 public class CatapultScene : IExampleScene
 {
@@ -19,10 +18,7 @@ public class CatapultScene : IExampleScene
     public TextMeshProUGUI scoreLabel;
     public BlockTarget castle;
     public MeshFilter castleMesh;
-    public GameObject projectilePrefab;
     public GameObject[] enemyPrefabs;
-
-    private Vector2 mouse;
 
     /// <summary>Makes the scene's objects, components and inspector values.</summary>
     public void Build()
@@ -37,22 +33,22 @@ public class CatapultScene : IExampleScene
         cameraTwo.transform.localEulerAngles = new Vector3(25f, -30f, 0f);
         cameraTwo.enabled = false;
         this.cameraManager = Make("CameraManager", null, Vector3.zero).AddComponent<CameraManager>();
-        Set(this.cameraManager, "cameraOne", cameraOne);
-        Set(this.cameraManager, "cameraTwo", cameraTwo);
+        Program.Set(this.cameraManager, "cameraOne", cameraOne);
+        Program.Set(this.cameraManager, "cameraTwo", cameraTwo);
 
-        Set(Make("InputManager", null, Vector3.zero).AddComponent<InputManager>(), "joystickLength", 300f);
+        Program.Set(Make("InputManager", null, Vector3.zero).AddComponent<InputManager>(), "joystickLength", 300f);
         Make("EnvironmentManager", null, Vector3.zero).AddComponent<EnvironmentManager>();
         Make("Ground", null, new Vector3(0f, -5f, 0f)).AddComponent<BoxCollider>().size = new Vector3(400f, 10f, 400f);
 
         // The projectile leaves the arm's tip, 4 above the ground, at 45 degrees upwards.
         var explosion = Engine.Prefab("Explosion");
-        Set(explosion.AddComponent<AutoDestroy>(), "delay", 2f);
-        this.projectilePrefab = Engine.Prefab("Projectile");
-        this.projectilePrefab.layer = 10;
-        this.projectilePrefab.AddComponent<Rigidbody>().isKinematic = true;
-        this.projectilePrefab.AddComponent<SphereCollider>().radius = 0.5f;
-        this.projectilePrefab.AddComponent<MeshRenderer>().sharedMaterial = blank;
-        Set(this.projectilePrefab.AddComponent<Projectile>(), "explosionParticles", explosion);
+        Program.Set(explosion.AddComponent<AutoDestroy>(), "delay", 2f);
+        var projectilePrefab = Engine.Prefab("Projectile");
+        projectilePrefab.layer = 10;
+        projectilePrefab.AddComponent<Rigidbody>().isKinematic = true;
+        projectilePrefab.AddComponent<SphereCollider>().radius = 0.5f;
+        projectilePrefab.AddComponent<MeshRenderer>().sharedMaterial = blank;
+        Program.Set(projectilePrefab.AddComponent<Projectile>(), "explosionParticles", explosion);
 
         var catapultObject = Make("Catapult", null, new Vector3(0f, 0f, -40f));
         var arm = Make("Arm", catapultObject.transform, new Vector3(0f, 1f, 0f));
@@ -60,16 +56,16 @@ public class CatapultScene : IExampleScene
         point.transform.localEulerAngles = new Vector3(-45f, 0f, 0f);
         var guide = Make("Guide", catapultObject.transform, new Vector3(0f, 0.1f, 1f));
         this.catapult = catapultObject.AddComponent<CatapultController>();
-        Set(this.catapult, "minimumArmExtension", Vector3.zero);
-        Set(this.catapult, "maximumArmExtension", new Vector3(-70f, 0f, 0f));
-        Set(this.catapult, "yawDegreeLimit", 30f);
+        Program.Set(this.catapult, "minimumArmExtension", Vector3.zero);
+        Program.Set(this.catapult, "maximumArmExtension", new Vector3(-70f, 0f, 0f));
+        Program.Set(this.catapult, "yawDegreeLimit", 30f);
         // Power runs 5000..80000 over a 300-pixel drag: past the 25000 threshold from 80 pixels.
-        Set(this.catapult, "minimumPower", 5000f);
-        Set(this.catapult, "maximumPower", 80000f);
-        Set(this.catapult, "projectilePrefab", this.projectilePrefab);
-        Set(this.catapult, "catapultArm", arm.transform);
-        Set(this.catapult, "projectileTransform", point.transform);
-        Set(this.catapult, "guide", guide.transform);
+        Program.Set(this.catapult, "minimumPower", 5000f);
+        Program.Set(this.catapult, "maximumPower", 80000f);
+        Program.Set(this.catapult, "projectilePrefab", projectilePrefab);
+        Program.Set(this.catapult, "catapultArm", arm.transform);
+        Program.Set(this.catapult, "projectileTransform", point.transform);
+        Program.Set(this.catapult, "guide", guide.transform);
 
         this.enemyPrefabs = new[]
         {
@@ -77,34 +73,53 @@ public class CatapultScene : IExampleScene
             Enemy("Brute", 1.5f, new Color(0.4f, 0.1f, 0.5f), blank)
         };
         var enemyManager = Make("EnemyManager", null, Vector3.zero).AddComponent<EnemyManager>();
-        Set(enemyManager, "spawnRate", 1.5f);
-        Set(enemyManager, "maxEnemies", 20);
-        Set(enemyManager, "spawnArea", Make("SpawnArea", null, new Vector3(0f, 1f, 20f)).transform);
-        Set(enemyManager, "enemyPrefabs", this.enemyPrefabs);
+        Program.Set(enemyManager, "spawnRate", 1.5f);
+        Program.Set(enemyManager, "maxEnemies", 20);
+        Program.Set(enemyManager, "spawnArea", Make("SpawnArea", null, new Vector3(0f, 1f, 20f)).transform);
+        Program.Set(enemyManager, "enemyPrefabs", this.enemyPrefabs);
 
         var canvas = Make("Canvas", null, Vector3.zero);
         this.scoreLabel = Make("ScoreText", canvas.transform, Vector3.zero).AddComponent<TextMeshProUGUI>();
-        Set(this.scoreLabel.gameObject.AddComponent<ScoreText>(), "text", this.scoreLabel);
+        Program.Set(this.scoreLabel.gameObject.AddComponent<ScoreText>(), "text", this.scoreLabel);
 
         this.BuildCastle(blank);
     }
 
-    /// <summary>press X Y, drag X Y and release move the mouse for one frame; camera 1|2 switches.</summary>
+    /// <summary>
+    /// press X Y, drag X Y and release move the mouse, touch X Y and lift the first finger (a touch
+    /// begins, then moves), each for one frame; camera 1|2 switches.
+    /// </summary>
     public bool Command(string[] words)
     {
+        bool touching = Input.touchCount > 0 && Input.GetTouch(0).phase != TouchPhase.Ended;
         switch (words[0])
         {
             case "press":
             case "drag":
+            case "touch":
                 if (words.Length < 3)
                 {
                     return false;
                 }
-                this.mouse = new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
-                Input.SetMouse(this.mouse, true);
+                var point = new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+                if (words[0] == "touch")
+                {
+                    Input.SetTouches(new Touch { position = point, phase = touching ? TouchPhase.Moved : TouchPhase.Began });
+                }
+                else
+                {
+                    Input.SetMouse(point, true);
+                }
                 break;
             case "release":
-                Input.SetMouse(this.mouse, false);
+                Input.SetMouse(Input.mousePosition, false);
+                break;
+            case "lift":
+                if (!touching)
+                {
+                    return false;
+                }
+                Input.SetTouches(new Touch { position = Input.GetTouch(0).position, phase = TouchPhase.Ended });
                 break;
             case "camera":
                 this.cameraManager.TogglePerspectiveCamera(words.Length > 1 && words[1] == "2");
@@ -172,22 +187,22 @@ public class CatapultScene : IExampleScene
         var cube = debugCube.AddComponent<DebugCube>();
         var cubeRenderer = debugCube.AddComponent<MeshRenderer>();
         cubeRenderer.sharedMaterial = blank;
-        Set(cube, "renderer", cubeRenderer);
-        Set(cube, "activeColour", new Color(0f, 1f, 0f, 0.3f));
-        Set(cube, "inactiveColour", new Color(1f, 0f, 0f, 0.1f));
+        Program.Set(cube, "renderer", cubeRenderer);
+        Program.Set(cube, "activeColour", new Color(0f, 1f, 0f, 0.3f));
+        Program.Set(cube, "inactiveColour", new Color(1f, 0f, 0f, 0.1f));
 
         this.castle = castleObject.AddComponent<BlockTarget>();
-        Set(this.castle, "meshToBlockify", this.castleMesh);
-        Set(this.castle, "meshCollider", meshCollider);
-        Set(this.castle, "brickPrefab", brick);
-        Set(this.castle, "debugCubePrefab", debugCube);
-        Set(this.castle, "debugCubeParent", Make("DebugCubes", castleObject.transform, Vector3.zero).transform);
-        Set(this.castle, "brickParent", Make("Bricks", castleObject.transform, Vector3.zero).transform);
-        Set(this.castle, "blockScale", 1);
+        Program.Set(this.castle, "meshToBlockify", this.castleMesh);
+        Program.Set(this.castle, "meshCollider", meshCollider);
+        Program.Set(this.castle, "brickPrefab", brick);
+        Program.Set(this.castle, "debugCubePrefab", debugCube);
+        Program.Set(this.castle, "debugCubeParent", Make("DebugCubes", castleObject.transform, Vector3.zero).transform);
+        Program.Set(this.castle, "brickParent", Make("Bricks", castleObject.transform, Vector3.zero).transform);
+        Program.Set(this.castle, "blockScale", 1);
     }
 
-    // An enemy 2 x size high standing on its feet at y = 0 when spawned at y = 1, with a head and
-    // hip joint that go limp when it dies.
+    // An enemy 2 x size high, with a head and hip joint that go limp when it dies. Spawned at y = 1,
+    // the Grunt (size 1) stands on the ground at y = 0; the ground pushes a bigger one up onto it.
     private static GameObject Enemy(string name, float size, Color colour, Material blank)
     {
         var enemy = Engine.Prefab(name);
@@ -214,11 +229,5 @@ public class CatapultScene : IExampleScene
         made.transform.SetParent(parent, false);
         made.transform.localPosition = localPosition;
         return made;
-    }
-
-    // Sets a private [SerializeField] field, as the inspector does.
-    private static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
     }
 }

@@ -26,6 +26,9 @@ public class IdleScene : IExampleScene
 
     private MetaDataStorageIdleBoostOpportunity.Type? boost;
 
+    /// <summary>Where the scene's messages go: the writer of the last Print.</summary>
+    private TextWriter output = Console.Out;
+
     public void Build()
     {
         Engine.Scenes["uiscene_idle"] = () =>
@@ -64,14 +67,14 @@ public class IdleScene : IExampleScene
                     var path = string.Join(" ", words, 1, words.Length - 2);
                     if (DebugManager.SetOption(path, words[words.Length - 1]) == 0)
                     {
-                        Console.WriteLine("no debug option " + path);
+                        output.WriteLine("no debug option " + path);
                     }
                     return true;
             }
         }
         catch (InvalidOperationException exception)
         {
-            Console.WriteLine("error: " + exception.Message);
+            output.WriteLine("error: " + exception.Message);
             return true;
         }
         return false;
@@ -79,6 +82,7 @@ public class IdleScene : IExampleScene
 
     public void Print(TextWriter output)
     {
+        this.output = output;
         var panel = Panel;
         var state = panel.menuStateSelector.CurrentState;
         output.WriteLine(panel.currencyPrefixString.text.Value + panel.currencyText.Text
@@ -88,12 +92,7 @@ public class IdleScene : IExampleScene
             + "  world " + GameManager.World);
         output.WriteLine("menu: " + state + Popup(panel, state));
         PrintOpportunities(output, panel);
-        PrintList(output, panel, panel.bottomMenuList);
-        var list = state == MenuState.UpgradeMenu1 ? panel.sideMenu1List
-            : state == MenuState.UpgradeMenu2 ? panel.sideMenu2List
-            : state == MenuState.Ornaments ? panel.ornamentMenuList
-            : state == MenuState.Worlds ? panel.worldMenuList : null;
-        if (list != null)
+        foreach (var list in VisibleLists(panel))
         {
             PrintList(output, panel, list);
         }
@@ -118,7 +117,7 @@ public class IdleScene : IExampleScene
         }
         else if (name == nameof(panel.levelUpButton) && panel.levelUpSelector.CurrentBooleanState == false)
         {
-            Console.WriteLine("the level up button is hidden until XP is full");
+            output.WriteLine("the level up button is hidden until XP is full");
             return true;
         }
         else
@@ -127,17 +126,22 @@ public class IdleScene : IExampleScene
         }
         if (button == null)
         {
-            var cell = VisibleLists(panel).SelectMany(list => list.cells).FirstOrDefault(item => item.id == name);
+            var cell = VisibleLists(panel).SelectMany(list => list.cells).FirstOrDefault(item => item.id == name && Shown(panel, item));
+            if (cell != null && Locked(panel, cell))
+            {
+                output.WriteLine(name + " is locked");
+                return true;
+            }
             button = cell?.FindNode(panel.menuButton);
         }
         if (button == null)
         {
-            Console.WriteLine("no visible button " + name);
+            output.WriteLine("no visible button " + name);
             return true;
         }
         if (button.pressEnabled.Value == false)
         {
-            Console.WriteLine(name + " is not enabled");
+            output.WriteLine(name + " is not enabled");
             return true;
         }
         button.Press();
@@ -166,6 +170,21 @@ public class IdleScene : IExampleScene
         }
         return new[] { panel.bottomMenuList };
     }
+
+    /// <summary>
+    /// Whether a cell of a list that the open menu shows is on screen: its enable node is not off.
+    /// </summary>
+    private static bool Shown(UiDataPanelIdleMainMenu panel, UiDataStorageNodeCell cell)
+    {
+        var enable = cell.FindNode(panel.menuButtonEnable).enabledSelf;
+        return enable.Assigned == false || enable.Value;
+    }
+
+    /// <summary>
+    /// Whether a cell shows its locked visual, which covers its button.
+    /// </summary>
+    private static bool Locked(UiDataPanelIdleMainMenu panel, UiDataStorageNodeCell cell) =>
+        cell.FindNode(panel.menuButtonSelector).CurrentState == UiDataStorageNodeSelectorIdleUnlock.State.Locked;
 
     private static string Popup(UiDataPanelIdleMainMenu panel, MenuState state)
     {
@@ -224,17 +243,12 @@ public class IdleScene : IExampleScene
 
     private static void PrintList(TextWriter output, UiDataPanelIdleMainMenu panel, UiDataStorageNodeList list)
     {
-        foreach (var cell in list.cells)
+        foreach (var cell in list.cells.Where(item => Shown(panel, item)))
         {
-            var enable = cell.FindNode(panel.menuButtonEnable).enabledSelf;
-            if (enable.Assigned && enable.Value == false)
-            {
-                continue;
-            }
             var subtitle = cell.FindNode(panel.menuButtonSubtitle).text;
             var line = "  [" + cell.id + "] " + DataManager.ConvertLocalisationText(cell.FindNode(panel.menuButtonTitle).text.Value)
                 + (subtitle.Assigned ? " (" + DataManager.ConvertLocalisationText(subtitle.Value) + ")" : "");
-            if (cell.FindNode(panel.menuButtonSelector).CurrentState == UiDataStorageNodeSelectorIdleUnlock.State.Locked)
+            if (Locked(panel, cell))
             {
                 line += "  locked until level " + cell.FindNode(panel.menuButtonUnlockLevel).Text;
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -81,6 +82,12 @@ public static class Program
             Show(scene, output);
         }
         Engine.Quit();
+    }
+
+    /// <summary>Sets a private [SerializeField] field, as the inspector does.</summary>
+    public static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
     }
 
     private static void Show(IExampleScene scene, TextWriter output)

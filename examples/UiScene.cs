@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 using DallaVo.Ui;
 using UnityEngine;
 using UnityEngine.UI;
@@ -50,9 +49,7 @@ public class UiScene : IExampleScene
         element.expandedHeight = 120;
         element.duration = 0.5f;
         var populator = offer.AddComponent<UiResizableLayoutElementPopulator>();
-        typeof(UiResizableLayoutElementPopulator)
-            .GetField("layoutElement", BindingFlags.Instance | BindingFlags.NonPublic)
-            .SetValue(populator, element);
+        Program.Set(populator, "layoutElement", element);
         populator.Register(Data.offer);
         offer.SetActive(true);
     }

@@ -54,8 +54,9 @@ public class CatapultTests : SceneTest
     [Fact]
     public void DragTurnsTheCatapultAwayAndSetsPowerArmAndGuide()
     {
-        this.Do("press 500 500");
-        this.Do("drag 650 500");
+        // A finger this time: the touch begins, then moves.
+        this.Do("touch 500 500");
+        this.Do("touch 650 500");
 
         // Half a joystick to the right: the catapult faces left, the arm is half back and the
         // guide half long.
@@ -265,8 +266,8 @@ public class CatapultTests : SceneTest
     public void LibraryAttributesAndHelpers()
     {
         int index;
-        Assert.True(new EnumerationStringAttribute(typeof(HapticFeedback.ImpactStyle)).TryGetIndex("Heavy", out index));
-        Assert.Equal(2, index);
+        Assert.True(new EnumerationStringAttribute(typeof(HapticFeedback.ImpactStyle)).TryGetIndex("Medium", out index));
+        Assert.Equal(1, index);
         var identifier = new IdentifierStringAttribute();
         Assert.DoesNotMatch(identifier.Regex, "castle_01-b");
         Assert.Matches(identifier.Regex, "castle 01");

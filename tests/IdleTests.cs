@@ -8,40 +8,8 @@ using UnityEngine;
 using Xunit;
 using MenuState = Template.IdleTemplateGameManager.MenuState;
 
-public class IdleTests : SceneTest
+public class IdleTests : IdleSceneTest
 {
-    private IdleScene scene;
-
-    private IdleGameManager Game => scene.GameManager;
-
-    private UiDataPanelIdleMainMenu Panel => scene.Panel;
-
-    /// <summary>
-    /// Starts the idle scene as the example does, after saving the given PlayerPrefs strings and ints.
-    /// </summary>
-    private void Start(params object[] prefs)
-    {
-        for (var i = 0; i < prefs.Length; i += 2)
-        {
-            if (prefs[i + 1] is int value)
-            {
-                PlayerPrefs.SetInt((string)prefs[i], value);
-            }
-            else
-            {
-                PlayerPrefs.SetString((string)prefs[i], (string)prefs[i + 1]);
-            }
-        }
-        scene = new IdleScene();
-        scene.Build();
-        Engine.Frame();
-    }
-
-    private void Press(string name)
-    {
-        Assert.True(scene.Command(new[] { "press", name }));
-    }
-
     private UiDataStorageNodeCell Cell(UiDataStorageNodeList list, string id) => list.cells.Find(cell => cell.id == id);
 
     /// <summary>
@@ -141,7 +109,7 @@ public class IdleTests : SceneTest
     [Fact]
     public void AChosenWorldHasItsOwnCurrencyAndUpgrades()
     {
-        Start("IdleGameManager_Level", 1, "IdleGameManager_Product", 2);
+        Start("IdleGameManager_Level", 1, "IdleGameManager_Product", 2, "IdleGameManager_Currency", "7");
         Press("worldsMenuButton");
         Press("1");
 
@@ -152,6 +120,14 @@ public class IdleTests : SceneTest
         Assert.Equal(1, Game.ProductValue);
         Assert.Equal("1", Cell(Panel.bottomMenuList, "Product").FindNode(Panel.menuButtonLevel).Text);
         Assert.False(Cell(Panel.worldMenuList, "1").FindNode(Panel.menuButton).pressEnabled.Value);
+
+        // Back in world 0 its own currency is there, and world 1's is saved under its own key.
+        Engine.Run(2.5f);
+        Press("worldsMenuButton");
+        Press("0");
+        Assert.Equal(0, Game.World);
+        Assert.Equal(7, Game.Currency);
+        Assert.Equal("52", PlayerPrefs.GetString("IdleGameManager_Currency_1"));
     }
 
     [Fact]
@@ -161,6 +137,9 @@ public class IdleTests : SceneTest
         Press("ornamentsMenuButton");
         Assert.False(Cell(Panel.ornamentMenuList, "lantern").FindNode(Panel.menuButtonEnable).enabledSelf.Value);
         Assert.Equal(UiDataStorageNodeSelectorIdleUnlock.State.Locked, Cell(Panel.ornamentMenuList, "statue").FindNode(Panel.menuButtonSelector).CurrentState);
+        // The locked visual covers the statue's button: pressing it leaves the menu open.
+        Press("statue");
+        Assert.Equal(MenuState.Ornaments, Panel.menuStateSelector.CurrentState);
 
         Press("fountain");
 
@@ -297,18 +276,23 @@ public class IdleTests : SceneTest
     }
 
     [Fact]
-    public void EachWorldKeepsItsOwnCurrencyKey()
+    public void WithoutAdvertsTheLevelUpAdvertPathStillLevelsUpAtTheBaseReward()
     {
-        Start("IdleGameManager_Level", 1, "IdleGameManager_Currency", "7");
-        Press("worldsMenuButton");
-        Press("1");
-        Engine.Run(2.5f);
-        Press("worldsMenuButton");
-        Press("0");
+        Start("IdleGameManager_XP", 20);
+        Services.AdvertNetwork.Serving = false;
+        Press("levelUpButton");
+        Assert.False(Panel.levelUp.multiplierButton.pressEnabled.Value);
 
-        Assert.Equal(0, Game.World);
-        Assert.Equal(7, Game.Currency);
-        Assert.Equal("52", PlayerPrefs.GetString("IdleGameManager_Currency_1"));
-        Assert.Equal("7", PlayerPrefs.GetString("IdleGameManager_Currency"));
+        var watched = true;
+        Invoke(Game, "LevelUpAdvert", new Action<bool, IdleTemplateGameManager.DeferredCurrencyChange>((success, reward) =>
+        {
+            watched = success;
+            reward.Release();
+        }));
+
+        Assert.False(watched);
+        Assert.Equal(1, Game.Level);
+        Assert.Equal(25, Game.Currency);
+        Assert.DoesNotContain(Engine.Log, line => line.StartsWith("advert:"));
     }
 }

@@ -1,32 +1,12 @@
-using System.Reflection;
-using Game;
 using Template;
 using UnityEngine;
 using Xunit;
 using BoostType = Template.MetaDataStorageIdleBoostOpportunity.Type;
 using MenuState = Template.IdleTemplateGameManager.MenuState;
 
-public class OpportunityTests : SceneTest
+public class OpportunityTests : IdleSceneTest
 {
-    private IdleScene scene;
-
-    private IdleGameManager Game => scene.GameManager;
-
     private IdleTemplateOpportunityManager Opportunities => scene.GameManager.OpportunityManager;
-
-    private UiDataPanelIdleMainMenu Panel => scene.Panel;
-
-    private void Start()
-    {
-        scene = new IdleScene();
-        scene.Build();
-        Engine.Frame();
-    }
-
-    private void Press(string name)
-    {
-        Assert.True(scene.Command(new[] { "press", name }));
-    }
 
     /// <summary>
     /// A game that never allows a reward opportunity.
@@ -84,12 +64,11 @@ public class OpportunityTests : SceneTest
     {
         Start();
         // Game.IdleGameManager always allows it: a game manager that never does stands in for it.
-        var gameManager = typeof(IdleTemplateOpportunityManager).GetField("gameManager", BindingFlags.Instance | BindingFlags.NonPublic);
-        gameManager.SetValue(Opportunities, new NoRewardGameManager());
+        Program.Set(Opportunities, "gameManager", new NoRewardGameManager());
         Engine.Run(40);
         Assert.False(Panel.bounceAdvertSelector.CurrentBooleanState);
 
-        gameManager.SetValue(Opportunities, Game);
+        Program.Set(Opportunities, "gameManager", Game);
         Engine.Frame();
         Assert.True(Panel.bounceAdvertSelector.CurrentBooleanState);
         Press("bounceAdvertButton");

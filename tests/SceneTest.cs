@@ -6,7 +6,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts on an empty scene with a PlayerPrefs file of its own, removed afterwards.
+/// Each test starts on an empty scene with a PlayerPrefs file of its own, removed afterwards, and
+/// adverts served.
 /// </summary>
 public abstract class SceneTest : IDisposable
 {
@@ -14,6 +15,7 @@ public abstract class SceneTest : IDisposable
     {
         PlayerPrefs.path = Path.GetTempFileName();
         Engine.Reset();
+        Services.AdvertNetwork.Serving = true;
     }
 
     public void Dispose()

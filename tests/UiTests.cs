@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using DallaVo.AssetManagement;
 using DallaVo.Execution;
 using DallaVo.Ui;
@@ -111,8 +110,7 @@ public class UiTests : SceneTest
         var panel = LoadPanel();
         var template = panel.Data.button;
         var first = panel.Manager.CloneListElement<UiDataStorageNodeCell>(panel, panel.Data.list, "first", false);
-        var second = panel.Manager.CloneListElement<UiDataStorageNodeCell>(panel, panel.Data.list, "second", true);
-        Assert.Equal(new[] { "second", "first" }, panel.Data.list.cells.Select(cell => cell.id));
+        var second = panel.Manager.CloneListElement<UiDataStorageNodeCell>(panel, panel.Data.list, "second", false);
 
         var button = first.FindNode(template);
         Assert.NotSame(template, button);

@@ -11,11 +11,9 @@ namespace Template
     {
         private readonly List<BaseTemplateManager> managers = new List<BaseTemplateManager>();
 
-        private bool initialised;
-
         /// <summary>
         /// The one manager of type T: the first call creates it on an object of its own and
-        /// registers it; it is initialised with the others, or at once after start-up.
+        /// registers it; it is initialised with the others.
         /// </summary>
         public T AcquireManager<T>() where T : BaseTemplateManager
         {
@@ -25,10 +23,6 @@ namespace Template
                 manager = new GameObject(typeof(T).Name).AddComponent<T>();
                 managers.Add(manager);
                 manager.Register(this);
-                if (initialised)
-                {
-                    manager.Initialise();
-                }
             }
             return manager;
         }
@@ -48,7 +42,6 @@ namespace Template
             {
                 managers[i].Initialise();
             }
-            initialised = true;
         }
     }
 }

@@ -125,7 +125,8 @@ namespace Template
         protected override void OnInitialise()
         {
             base.OnInitialise();
-            var data = GameManager.MetaDataStorage;
+            this.gameManager = ((IdleTemplateInitialiser)Initialiser).GameManager;
+            var data = this.gameManager.MetaDataStorage;
             this.multiplier = new Line(data.GetDataStorage<MetaDataStorageIdleMultiplierOpportunity>());
             this.boost = new Line(data.GetDataStorage<MetaDataStorageIdleBoostOpportunity>());
             this.reward = new Line(data.GetDataStorage<MetaDataStorageIdleRewardOpportunity>());
@@ -181,18 +182,13 @@ namespace Template
         private Line[] lines;
 
         /// <summary>
-        /// Read on first use: this manager is acquired while the game manager registers.
-        /// </summary>
-        private IdleTemplateGameManager GameManager => this.gameManager ?? (this.gameManager = ((IdleTemplateInitialiser)Initialiser).GameManager);
-
-        /// <summary>
         /// The clock that a running opportunity is timed on: the wall clock for the multiplier, which
         /// survives a restart, game time for the others.
         /// </summary>
         private double Now(Line line) => line == this.multiplier ? BaseTemplateGameManager.EpochSeconds : (double)Time.time;
 
         private bool CanOffer(MetaDataStorageIdleOpportunity opportunity) =>
-            !(opportunity is MetaDataStorageIdleRewardOpportunity rewardOpportunity) || GameManager.CanShowRewardOpportunity(rewardOpportunity.type);
+            !(opportunity is MetaDataStorageIdleRewardOpportunity rewardOpportunity) || this.gameManager.CanShowRewardOpportunity(rewardOpportunity.type);
 
         private double GetBoostMultiplier(MetaDataStorageIdleBoostOpportunity.Type type) =>
             this.boost.active is MetaDataStorageIdleBoostOpportunity running && running.type == type ? running.multiplier : 1;
@@ -212,7 +208,7 @@ namespace Template
             var time = line.time;
             line.offered = null;
             line.time = float.PositiveInfinity;
-            if (opportunity != null && GameManager.ShowOpportunityAdvert(() => Activate(line, opportunity), () => Wait(line), _ => Wait(line)))
+            if (opportunity != null && this.gameManager.ShowOpportunityAdvert(() => Activate(line, opportunity), () => Wait(line), _ => Wait(line)))
             {
                 return true;
             }

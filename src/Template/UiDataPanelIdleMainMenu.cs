@@ -101,22 +101,19 @@ namespace Template
         public Popup offlineReward = new Popup();
         public Popup reward = new Popup();
 
-        /// <summary>The blank sprite that every icon shows.</summary>
-        public UiDataStorageNodeSpriteValue placeholderSprite = new UiDataStorageNodeSpriteValue();
+        /// <summary>
+        /// The icon of an upgrade: none, so its button keeps the blank placeholder.
+        /// </summary>
+        public UiDataStorageNodeSpriteValue GetUpgradeSprite(IdleUpgrade upgrade) => null;
 
         /// <summary>
-        /// The icon of an upgrade (a blank placeholder).
+        /// The icon of an ornament: none, so its button keeps the blank placeholder.
         /// </summary>
-        public UiDataStorageNodeSpriteValue GetUpgradeSprite(IdleUpgrade upgrade) => placeholderSprite;
+        public UiDataStorageNodeSpriteValue GetOrnamentSprite(string id) => null;
 
         /// <summary>
-        /// The icon of an ornament (a blank placeholder).
+        /// The icon of a world: none, so its button keeps the blank placeholder.
         /// </summary>
-        public UiDataStorageNodeSpriteValue GetOrnamentSprite(string id) => placeholderSprite;
-
-        /// <summary>
-        /// The icon of a world (a blank placeholder).
-        /// </summary>
-        public UiDataStorageNodeSpriteValue GetWorldSprite(int world) => placeholderSprite;
+        public UiDataStorageNodeSpriteValue GetWorldSprite(int world) => null;
     }
 }

@@ -39,10 +39,6 @@ namespace DG.Tweening
         }
     }
 
-    public class Tweener : Tween
-    {
-    }
-
     public static class DOTween
     {
         private static readonly List<Tween> running = new List<Tween>();
@@ -52,9 +48,9 @@ namespace DG.Tweening
             running.Clear();
         }
 
-        internal static Tweener Start(object target, float duration, Action<float> apply)
+        internal static Tween Start(object target, float duration, Action<float> apply)
         {
-            var tween = new Tweener { target = target, duration = duration, apply = apply };
+            var tween = new Tween { target = target, duration = duration, apply = apply };
             running.Add(tween);
             return tween;
         }
@@ -84,7 +80,7 @@ namespace DG.Tweening
     public static class ShortcutExtensions
     {
         // The short way round: the rotation is blended and normalised on assignment.
-        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+        public static Tween DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {
             Quaternion from = target.localRotation, to = Quaternion.Euler(endValue);
             float sign = from.x * to.x + from.y * to.y + from.z * to.z + from.w * to.w < 0f ? -1f : 1f;
@@ -93,7 +89,7 @@ namespace DG.Tweening
                 from.z + (sign * to.z - from.z) * t, from.w + (sign * to.w - from.w) * t));
         }
 
-        public static Tweener DOColor(this Material target, Color endValue, float duration)
+        public static Tween DOColor(this Material target, Color endValue, float duration)
         {
             Color from = target.color;
             return DOTween.Start(target, duration, t => target.color = Color.Lerp(from, endValue, t));

@@ -8,8 +8,7 @@ namespace DallaVo
         public enum ImpactStyle
         {
             Light,
-            Medium,
-            Heavy
+            Medium
         }
 
         public static bool enabled = true;

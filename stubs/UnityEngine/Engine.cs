@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -18,7 +17,6 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Object> pending = new List<Object>();
-        static readonly List<KeyValuePair<Object, double>> delayed = new List<KeyValuePair<Object, double>>();
         static readonly Dictionary<Type, Calls> calls = new Dictionary<Type, Calls>();
         static bool dirty;
 
@@ -62,14 +60,6 @@ namespace UnityEngine
             }
             DG.Tweening.DOTween.Step(Time.deltaTime);
             Pass(2);
-            for (var i = delayed.Count - 1; i >= 0; i--)
-            {
-                if (delayed[i].Value <= now + 1e-6)
-                {
-                    pending.Add(delayed[i].Key);
-                    delayed.RemoveAt(i);
-                }
-            }
             while (pending.Count > 0)
             {
                 var o = pending[0];
@@ -116,8 +106,6 @@ namespace UnityEngine
             behaviours.Clear();
             coroutines.Clear();
             pending.Clear();
-            delayed.Clear();
-            SceneManager.loaded.Clear();
             now = fixedNow = 0;
             frames = 0;
             frameTime = Time.fixedDeltaTime = 0.02f;
@@ -234,13 +222,9 @@ namespace UnityEngine
                     c.done = true;
         }
 
-        internal static void Destroy(Object o, float t)
+        internal static void Destroy(Object o)
         {
-            if ((object)o == null)
-                return;
-            if (t > 0)
-                delayed.Add(new KeyValuePair<Object, double>(o, now + t));
-            else
+            if ((object)o != null)
                 pending.Add(o);
         }
 
@@ -308,34 +292,21 @@ namespace UnityEngine
                 return;
             dirty = true;
             var g = o as GameObject;
-            var c = o as Component;
-            if (g != null)
+            if ((object)g == null)
             {
-                var inScene = g.InScene;
-                if (inScene && g.activeInHierarchy)
-                    Deactivate(Collect(g, new List<MonoBehaviour>()));
-                Mark(g, inScene);
-                var parent = g.transform.parent;
-                if ((object)parent != null)
-                    parent.children.Remove(g.transform);
-            }
-            else if ((object)c == null)
-            {
-                o.destroyed = true;
-            }
-            else if (!(c is Transform))
-            {
-                var b = c as MonoBehaviour;
-                if (b != null && b.awoken && c.gameObject.InScene)
-                {
-                    b.generation++;
-                    if (b.isActiveAndEnabled)
-                        Call(b, "OnDisable", null);
-                    Call(b, "OnDestroy", null);
-                }
+                // A single component: only a Rigidbody is destroyed alone, and it gets no messages.
+                var c = (Component)o;
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
+                return;
             }
+            var inScene = g.InScene;
+            if (inScene && g.activeInHierarchy)
+                Deactivate(Collect(g, new List<MonoBehaviour>()));
+            Mark(g, inScene);
+            var parent = g.transform.parent;
+            if ((object)parent != null)
+                parent.children.Remove(g.transform);
         }
 
         static void Mark(GameObject g, bool messages)
@@ -363,7 +334,5 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Engine.Log.Add("" + message);
-        public static void LogWarning(object message) => Engine.Log.Add("warning: " + message);
-        public static void LogError(object message) => Engine.Log.Add("error: " + message);
     }
 }

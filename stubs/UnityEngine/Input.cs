@@ -6,13 +6,11 @@ namespace UnityEngine
         Began,
         Moved,
         Stationary,
-        Ended,
-        Canceled
+        Ended
     }
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public TouchPhase phase;
     }
@@ -39,7 +37,7 @@ namespace UnityEngine
             Input.held = held;
         }
 
-        // Stand-in only: after the frame that sees them, Began and Moved touches turn Stationary, Ended and Canceled ones go.
+        // Stand-in only: after the frame that sees them, Began and Moved touches turn Stationary, Ended ones go.
         public static void SetTouches(params Touch[] touches)
         {
             fed = touches;
@@ -53,7 +51,7 @@ namespace UnityEngine
             pressed = released = false;
             if (!fresh)
             {
-                fed = System.Array.FindAll(fed, t => t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled);
+                fed = System.Array.FindAll(fed, t => t.phase != TouchPhase.Ended);
                 for (var i = 0; i < fed.Length; i++)
                     fed[i].phase = TouchPhase.Stationary;
             }

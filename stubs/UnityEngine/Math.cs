@@ -27,9 +27,8 @@ namespace UnityEngine
 
         public static void InitState(int seed) => source = new System.Random(seed);
 
-        // The integer form excludes max, the float form includes it.
+        // Excludes max.
         public static int Range(int min, int max) => max > min ? source.Next(min, max) : min;
-        public static float Range(float min, float max) => min + (float)source.NextDouble() * (max - min);
     }
 
     public struct Color
@@ -45,12 +44,6 @@ namespace UnityEngine
         }
 
         public static Color white => new Color(1, 1, 1);
-        public static Color black => new Color(0, 0, 0);
-        public static Color red => new Color(1, 0, 0);
-        public static Color green => new Color(0, 1, 0);
-        public static Color blue => new Color(0, 0, 1);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f);
-        public static Color clear => new Color(0, 0, 0, 0);
 
         public static Color Lerp(Color x, Color y, float t)
         {

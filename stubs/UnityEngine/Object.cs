@@ -24,7 +24,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, true, position, rotation);
 
-        public static void Destroy(Object obj, float t = 0f) => Engine.Destroy(obj, t);
+        public static void Destroy(Object obj) => Engine.Destroy(obj);
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
@@ -50,8 +50,6 @@ namespace UnityEngine
         public static bool operator ==(Object a, Object b) => Alive(a) ? ReferenceEquals(a, b) : !Alive(b);
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-
-        public static implicit operator bool(Object o) => Alive(o);
 
         public override bool Equals(object other) => ReferenceEquals(this, other);
 
@@ -114,7 +112,8 @@ namespace UnityEngine
             return g;
         }
 
-        // The engine's own components copy all fields but [NonSerialized] ones; scripts copy public and [SerializeField] fields.
+        // Readonly and [NonSerialized] fields are not copied: the copy keeps the new value its own constructor gave it.
+        // Other fields of the engine's own components are copied; of scripts, public and [SerializeField] ones.
         static FieldInfo[] Fields(Type type)
         {
             FieldInfo[] fields;
@@ -125,7 +124,7 @@ namespace UnityEngine
             {
                 var engine = t.Assembly == typeof(Object).Assembly;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsDefined(typeof(NonSerializedAttribute), false) && (engine || (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsInitOnly))
+                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (engine || f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
                         list.Add(f);
             }
             return copied[type] = list.ToArray();
@@ -157,6 +156,5 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
     }
 }

@@ -1,14 +1,9 @@
 // Stand-in for Unity's physics (Physics, Rigidbody, colliders, Collision, RaycastHit, Bounds):
-// plain gravity and forces, contacts and resting contacts by collider bounds, raycasts.
+// plain gravity and forces, contacts and resting contacts by collider bounds, raycasts against mesh colliders.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode
-    {
-        Force
-    }
-
     public struct Bounds
     {
         public Vector3 center;
@@ -47,10 +42,9 @@ namespace UnityEngine
         public Vector3 velocity;
         public float mass = 1f;
         public bool isKinematic;
-        public bool useGravity = true;
         internal bool moved;
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        public void AddForce(Vector3 force)
         {
             if (!this.isKinematic)
             {
@@ -87,36 +81,6 @@ namespace UnityEngine
         public Bounds bounds { get { return Bounds.Around(this.WorldPoints()); } }
 
         internal abstract Vector3[] WorldPoints();
-
-        // Box and sphere colliders are hit by their bounds, from outside only.
-        internal virtual bool Cast(Vector3 origin, Vector3 direction, out Vector3 point, out Vector3 normal)
-        {
-            Bounds b = this.bounds;
-            float[] o = { origin.x, origin.y, origin.z }, d = { direction.x, direction.y, direction.z };
-            float[] lo = { b.min.x, b.min.y, b.min.z }, hi = { b.max.x, b.max.y, b.max.z };
-            float[] n = { 0f, 0f, 0f };
-            float near = float.NegativeInfinity, far = float.PositiveInfinity;
-            int axis = 0;
-            for (int i = 0; i < 3; i++)
-            {
-                if (d[i] == 0f)
-                {
-                    far = o[i] < lo[i] || o[i] > hi[i] ? float.NegativeInfinity : far;
-                    continue;
-                }
-                float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
-                if (Mathf.Min(t1, t2) > near)
-                {
-                    near = Mathf.Min(t1, t2);
-                    axis = i;
-                }
-                far = Mathf.Min(far, Mathf.Max(t1, t2));
-            }
-            n[axis] = d[axis] > 0f ? -1f : 1f;
-            normal = new Vector3(n[0], n[1], n[2]);
-            point = origin + direction * near;
-            return near >= 0f && near <= far;
-        }
     }
 
     public class BoxCollider : Collider
@@ -170,12 +134,12 @@ namespace UnityEngine
 
         // Front faces only: a triangle is hit when the ray runs against its normal
         // Cross(v1 - v0, v2 - v0). The nearest hit is kept.
-        internal override bool Cast(Vector3 origin, Vector3 direction, out Vector3 point, out Vector3 normal)
+        internal bool Cast(Vector3 origin, Vector3 direction, out Vector3 point)
         {
             var v = this.WorldPoints();
             var t = this.sharedMesh.triangles;
             float distance = float.PositiveInfinity;
-            point = normal = Vector3.zero;
+            point = Vector3.zero;
             for (int i = 0; i + 2 < t.Length; i += 3)
             {
                 Vector3 a = v[t[i]], e1 = v[t[i + 1]] - a, e2 = v[t[i + 2]] - a;
@@ -198,7 +162,6 @@ namespace UnityEngine
                 {
                     distance = along;
                     point = hit;
-                    normal = n.normalized;
                 }
             }
             return distance < float.PositiveInfinity;
@@ -214,18 +177,12 @@ namespace UnityEngine
 
         public Collider collider { get; private set; }
         public GameObject gameObject { get { return this.collider.gameObject; } }
-        public Rigidbody rigidbody { get { return this.collider.attachedRigidbody; } }
-        public Transform transform { get { return this.collider.transform; } }
     }
 
     public struct RaycastHit
     {
         public Collider collider;
         public Vector3 point;
-        public float distance;
-        public Vector3 normal;
-
-        public Transform transform { get { return this.collider.transform; } }
     }
 
     public static class Physics
@@ -273,17 +230,18 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        // Each collider once, at its nearest hit.
+        // Mesh colliders only (BlockTarget, the one caller, keeps no other hit), each once, at its nearest hit.
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity)
         {
             direction = direction.normalized;
             var hits = new List<RaycastHit>();
             foreach (var c in Live())
             {
-                Vector3 point, normal;
-                if (c.Cast(origin, direction, out point, out normal) && Vector3.Distance(origin, point) <= maxDistance)
+                var mesh = c as MeshCollider;
+                Vector3 point;
+                if (mesh != null && mesh.Cast(origin, direction, out point) && Vector3.Distance(origin, point) <= maxDistance)
                 {
-                    hits.Add(new RaycastHit { collider = c, point = point, distance = Vector3.Distance(origin, point), normal = normal });
+                    hits.Add(new RaycastHit { collider = c, point = point });
                 }
             }
             return hits.ToArray();
@@ -303,23 +261,20 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                dynamicRoots.Add(Root(body.transform));
+                dynamicRoots.Add(body.transform.root);
                 if (Carried(body))
                 {
                     continue;
                 }
                 free.Add(body);
-                if (body.useGravity)
-                {
-                    body.velocity += gravity * dt;
-                }
+                body.velocity += gravity * dt;
                 body.transform.position += body.velocity * dt;
             }
 
             var shapes = new Dictionary<Collider, Shape>();
             foreach (var c in Live())
             {
-                shapes[c] = new Shape { collider = c, root = Root(c.transform), body = c.attachedRigidbody };
+                shapes[c] = new Shape { collider = c, root = c.transform.root, body = c.attachedRigidbody };
                 shapes[c].Measure();
             }
             foreach (var s in shapes.Values)
@@ -422,15 +377,6 @@ namespace UnityEngine
         {
             var parent = body.transform.parent;
             return parent != null && parent.GetComponentInParent<Rigidbody>() != null;
-        }
-
-        private static Transform Root(Transform t)
-        {
-            while (t.parent != null)
-            {
-                t = t.parent;
-            }
-            return t;
         }
     }
 }

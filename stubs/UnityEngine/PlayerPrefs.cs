@@ -40,7 +40,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => Get(key, 's') ?? defaultValue;
         public static void SetInt(string key, int value) => Set(key, "i" + value.ToString(CultureInfo.InvariantCulture));
         public static void SetString(string key, string value) => Set(key, "s" + value);
-        public static bool HasKey(string key) => Values.ContainsKey(key);
 
         public static void Save()
         {

@@ -35,11 +35,11 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         private Material current;
+        [System.NonSerialized]
         private bool own;
 
-        // The first read gives this renderer a copy of its own.
+        // The first read gives this renderer a copy of its own (an Instantiated renderer starts on the shared one).
         public Material material
         {
             get

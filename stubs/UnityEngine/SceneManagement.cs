@@ -1,11 +1,8 @@
-// Stand-in for the Unity engine's scene loading: a scene is a builder in Engine.Scenes, run at once; every load adds to the scenes loaded.
-using System.Collections.Generic;
-
+// Stand-in for the Unity engine's scene loading: a scene is a builder in Engine.Scenes, run at once (added to the scenes loaded); the root objects it makes are that scene's.
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
     {
-        Single,
         Additive
     }
 
@@ -28,14 +25,12 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         internal static string loading;
-        internal static readonly List<string> loaded = new List<string>();
 
         // The root objects that the builder makes belong to the scene.
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             var outer = loading;
             loading = sceneName;
-            loaded.Add(sceneName);
             try
             {
                 Engine.Scenes[sceneName]();
@@ -46,6 +41,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public static Scene GetSceneByName(string name) => loaded.Contains(name) ? new Scene(name) : default(Scene);
+        public static Scene GetSceneByName(string name) => new Scene(name);
     }
 }

@@ -49,11 +49,7 @@ namespace UnityEngine
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
-        public Transform parent
-        {
-            get { return parentT; }
-            set { SetParent(value); }
-        }
+        public Transform parent => parentT;
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 

@@ -7,31 +7,23 @@ namespace DallaVo.AssetManagement
     {
         #region public
         /// <summary>
-        /// A handle to loaded assets; a child handle belongs to its parent.
+        /// A handle to loaded assets.
         /// </summary>
         public interface IHandle
         {
-            /// <summary>The handle this one belongs to, or null.</summary>
-            IHandle Parent { get; }
         }
 
         /// <summary>
-        /// Creates a handle under the given parent.
+        /// Creates a handle.
         /// </summary>
-        public static IHandle CreateHandle(IHandle parent = null)
+        public static IHandle CreateHandle()
         {
-            return new Handle(parent);
+            return new Handle();
         }
         #endregion
         #region private
         private class Handle : IHandle
         {
-            public Handle(IHandle parent)
-            {
-                this.Parent = parent;
-            }
-
-            public IHandle Parent { get; }
         }
         #endregion
     }

@@ -64,7 +64,7 @@ namespace DallaVo.Ui
             foreach (var field in Fields(source.GetType()))
             {
                 var value = field.GetValue(source);
-                if (field.IsNotSerialized || value is Delegate)
+                if (field.IsDefined(typeof(NonSerializedAttribute), false) || value is Delegate)
                 {
                     field.SetValue(copy, null);
                 }
