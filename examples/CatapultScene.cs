@@ -131,7 +131,7 @@ public class CatapultScene : IExampleScene
         return true;
     }
 
-    /// <summary>Prints the score, the enemies, the projectiles in flight and the castle.</summary>
+    /// <summary>Prints the score, the enemies, the projectiles in flight and the castle's bricks.</summary>
     public void Print(TextWriter output)
     {
         output.WriteLine("score: " + this.scoreLabel.text);
@@ -152,8 +152,14 @@ public class CatapultScene : IExampleScene
                 output.WriteLine("projectile in flight at " + projectile.transform.position);
             }
         }
-        int bricks = System.Array.FindAll(Object.FindObjectsOfType<Brick>(), b => b.GetComponent<Rigidbody>().isKinematic).Length;
-        output.WriteLine("bricks standing: " + bricks);
+        var bricks = Object.FindObjectsOfType<Brick>();
+        var loose = System.Array.FindAll(bricks, b => !b.GetComponent<Rigidbody>().isKinematic);
+        int grounded = System.Array.FindAll(loose, b => b.GetComponent<Collider>().bounds.min.y < 0.01f).Length;
+        output.WriteLine("bricks standing: " + (bricks.Length - loose.Length));
+        if (loose.Length > 0)
+        {
+            output.WriteLine("bricks loose: " + loose.Length + ", " + grounded + " on the ground");
+        }
     }
 
     // A closed cube 4 wide and 4 high whose front faces look outwards; BlockTarget fills it with
@@ -179,6 +185,7 @@ public class CatapultScene : IExampleScene
         meshObject.AddComponent<MeshRenderer>().sharedMaterial = blank;
 
         var brick = Engine.Prefab("Brick");
+        brick.layer = 11;
         brick.AddComponent<Rigidbody>().isKinematic = true;
         brick.AddComponent<BoxCollider>();
         brick.AddComponent<MeshRenderer>().sharedMaterial = blank;

@@ -41,7 +41,7 @@ public class Projectile : MonoBehaviour
         Explode();
 
         int layer = collision.gameObject.layer;
-
+        if (layer == 11) HitCastle();
     }
 
     private void Explode()

@@ -189,9 +189,9 @@ public class CatapultTests : SceneTest
         Assert.False(cameras[0].enabled);
         Assert.True(cameras[1].enabled);
         Assert.True(Vector3.Distance(first, Vector3.forward) < 1e-3f);
-        // The second camera is turned 30 degrees to the left; the controller subtracts its
-        // rotation's y component, which turns the catapult about 28 degrees to the right.
-        Assert.True(second.x > 0.4f && second.x < 0.6f);
+        // The second camera is turned 30 degrees to the left; the controller adds its rotation's
+        // y component, which turns the catapult about 28 degrees to the left with it.
+        Assert.True(second.x < -0.4f && second.x > -0.6f);
     }
 
     [Fact]
@@ -221,6 +221,16 @@ public class CatapultTests : SceneTest
         Engine.Log.Clear();
         RunUntilLanded();
         Assert.Equal(1, Count("haptic: impact Light"));
+
+        // The shot frees the bricks, and they fall.
+        Engine.Run(2f);
+        float height = 0f;
+        foreach (var brick in bricks)
+        {
+            Assert.False(brick.GetComponent<Rigidbody>().isKinematic);
+            height += brick.transform.position.y;
+        }
+        Assert.True(height / bricks.Length < 1f);
     }
 
     [Fact]

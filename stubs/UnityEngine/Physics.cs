@@ -247,9 +247,10 @@ namespace UnityEngine
             return hits.ToArray();
         }
 
-        // One fixed step: free bodies move; a free body inside a collider of a tree without free
-        // bodies is pushed out along the axis of least overlap; new contacts of moving bodies'
-        // colliders send OnCollisionEnter to both objects.
+        // One fixed step: free bodies move; new contacts of moving bodies' colliders send
+        // OnCollisionEnter to both objects, whose bodies still have the velocity they came with;
+        // then a free body inside a collider of a tree without free bodies is pushed out along
+        // the axis of least overlap.
         internal static void Simulate(float dt)
         {
             var bodies = Object.FindObjectsOfType<Rigidbody>();
@@ -277,21 +278,6 @@ namespace UnityEngine
                 shapes[c] = new Shape { collider = c, root = c.transform.root, body = c.attachedRigidbody };
                 shapes[c].Measure();
             }
-            foreach (var s in shapes.Values)
-            {
-                if (s.body == null || !free.Contains(s.body))
-                {
-                    continue;
-                }
-                foreach (var other in shapes.Values)
-                {
-                    if (other.root != s.root && !dynamicRoots.Contains(other.root))
-                    {
-                        PushOut(s, other);
-                    }
-                }
-            }
-
             var now = new HashSet<KeyValuePair<Collider, Collider>>();
             foreach (var pair in contacts)
             {
@@ -334,6 +320,20 @@ namespace UnityEngine
                 }
             }
             contacts = now;
+            foreach (var s in shapes.Values)
+            {
+                if (s.body == null || !free.Contains(s.body))
+                {
+                    continue;
+                }
+                foreach (var other in shapes.Values)
+                {
+                    if (other.root != s.root && !dynamicRoots.Contains(other.root))
+                    {
+                        PushOut(s, other);
+                    }
+                }
+            }
             foreach (var body in bodies)
             {
                 body.moved = false;

@@ -84,9 +84,9 @@ namespace DallaVo.Catapult.Views
             // The direction is negated on x and z so the catapult faces away from the drag, as
             // when pulling back a sling.
             var rot = Quaternion.LookRotation(new Vector3(-dir.x, 0f, -dir.y), Vector3.up);
-            // This subtracts the raw quaternion y component, not an angle in degrees. It needs
+            // This adds the raw quaternion y component, so the aim turns with the camera. It needs
             // currentCamera set by a camera switch before the first drag, or it throws.
-            rot.y -= currentCamera.transform.rotation.y;
+            rot.y += currentCamera.transform.rotation.y;
             transform.rotation = rot;
         }
 
