@@ -179,7 +179,7 @@ public class CatapultScene : IExampleScene
         mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7 };
         mesh.RecalculateBounds();
         this.castleMesh = meshObject.AddComponent<MeshFilter>();
-        this.castleMesh.sharedMesh = mesh;
+        this.castleMesh.mesh = mesh;
         var meshCollider = meshObject.AddComponent<MeshCollider>();
         meshCollider.sharedMesh = mesh;
         meshObject.AddComponent<MeshRenderer>().sharedMaterial = blank;

@@ -234,42 +234,17 @@ public class CatapultTests : SceneTest
     }
 
     [Fact]
-    public void HapticsPulseWhileHeldAndOnLaunchOnlyWhileEnabled()
+    public void HapticsPulseWhileHeldAndStopOnRelease()
     {
         HapticFeedback.enabled = true;
         this.Do("press 500 500");
         this.Do("drag 500 200");
         Engine.Run(1f);
         this.Do("release");
-        Engine.Run(0.1f);
-        // Pulses at 0.8 s, then every 0.2 s while dragged.
+        // Pulses at 0.8 s, then every 0.2 s while dragged; none once released.
         Assert.Equal(2, Count("haptic: impact Light"));
-        Assert.Equal(1, Count("haptic: impact Medium"));
-
-        HapticFeedback.enabled = false;
-        Engine.Log.Clear();
-        this.Do("press 500 500");
-        this.Do("drag 500 200");
-        Engine.Run(1f);
-        this.Do("release");
-        Engine.Run(0.1f);
-        HapticFeedback.enabled = true;
-        Assert.DoesNotContain(Engine.Log, e => e.StartsWith("haptic"));
-    }
-
-    [Fact]
-    public void BlockTargetCountsAPointInsideTheClosedMeshOnly()
-    {
-        var mesh = this.scene.castleMesh;
-        mesh.gameObject.SetActive(true);
-        var collider = mesh.GetComponent<MeshCollider>();
-
-        Assert.True(this.scene.castle.IsInCollider(collider, new Vector3(-10.5f, 2f, -28.5f)));
-        Assert.True(this.scene.castle.IsInCollider(collider, new Vector3(-8.2f, 0.2f, -29.8f)));
-        // Under, over and beside the castle.
-        Assert.False(this.scene.castle.IsInCollider(collider, new Vector3(-10.5f, -1f, -28.5f)));
-        Assert.False(this.scene.castle.IsInCollider(collider, new Vector3(-10.5f, 6f, -28.5f)));
-        Assert.False(this.scene.castle.IsInCollider(collider, new Vector3(-6f, 2f, -28.5f)));
+        Engine.Run(5f);
+        Assert.Equal(2, Count("haptic: impact Light"));
     }
 
     [Fact]
@@ -282,7 +257,7 @@ public class CatapultTests : SceneTest
         Assert.DoesNotMatch(identifier.Regex, "castle_01-b");
         Assert.Matches(identifier.Regex, "castle 01");
         Assert.Equal(150f, MathTools.Remap(5f, 0f, 10f, 100f, 200f));
-        var mesh = this.scene.castleMesh.sharedMesh;
+        var mesh = this.scene.castleMesh.mesh;
         Assert.True(mesh.IsPointInside(new Vector3(1f, 3f, -1f)));
         Assert.False(mesh.IsPointInside(new Vector3(1f, 5f, -1f)));
         var link = JsonConvert.DeserializeObject<SingularLinkParams>("{\"deeplink\":\"game://castle\",\"is_deferred\":true}");

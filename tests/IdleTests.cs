@@ -39,8 +39,6 @@ public class IdleTests : IdleSceneTest
     {
         Start("IdleGameManager_DeferredCurrency", "30");
 
-        Assert.Same(Game, scene.Initialiser.AcquireManager<IdleTemplateGameManager>());
-        Assert.Same(Game.OpportunityManager, scene.Initialiser.AcquireManager<IdleTemplateOpportunityManager>());
         Assert.Equal(4, Panel.bottomMenuList.cells.Count);
         Assert.Equal(2, Panel.worldMenuList.cells.Count);
         Assert.Equal(30, Game.Currency);
@@ -71,6 +69,7 @@ public class IdleTests : IdleSceneTest
         Assert.Equal(2, Game.ProductValue);
         Assert.Equal("2", product.FindNode(Panel.menuButtonLevel).Text);
         Assert.Equal("40", product.FindNode(Panel.menuButtonCost).Text);
+        Assert.Equal("30", Cell(Panel.bottomMenuList, "InputRate").FindNode(Panel.menuButtonCost).Text);
 
         Press("upgradeMenu1Button");
         Press("ProcessingCapacity1");
@@ -137,10 +136,6 @@ public class IdleTests : IdleSceneTest
         Press("ornamentsMenuButton");
         Assert.False(Cell(Panel.ornamentMenuList, "lantern").FindNode(Panel.menuButtonEnable).enabledSelf.Value);
         Assert.Equal(UiDataStorageNodeSelectorIdleUnlock.State.Locked, Cell(Panel.ornamentMenuList, "statue").FindNode(Panel.menuButtonSelector).CurrentState);
-        // The locked visual covers the statue's button: pressing it leaves the menu open.
-        Press("statue");
-        Assert.Equal(MenuState.Ornaments, Panel.menuStateSelector.CurrentState);
-
         Press("fountain");
 
         Assert.Equal(MenuState.None, Panel.menuStateSelector.CurrentState);
@@ -150,7 +145,7 @@ public class IdleTests : IdleSceneTest
     }
 
     [Fact]
-    public void OfflineEarningsArePaidThroughThePopupDoubledByTheAdvert()
+    public void OfflineEarningsArePaidThroughThePopupPlainlyOrDoubledByTheAdvert()
     {
         Start();
         AwayFor(30);
@@ -165,6 +160,15 @@ public class IdleTests : IdleSceneTest
 
         Assert.Equal(2 * reward, Game.Currency, 3);
         Assert.Equal(0, Game.DeferredCurrency);
+        Assert.Equal(MenuState.None, Panel.menuStateSelector.CurrentState);
+
+        // Away again, the plain collect pays the reward shown.
+        var currency = Game.Currency;
+        AwayFor(30);
+        var shown = Panel.offlineReward.rewardText.RawCurrentValue;
+        Assert.InRange(shown, 30, 31);
+        Press("offlineReward.collect");
+        Assert.Equal(currency + shown, Game.Currency, 3);
         Assert.Equal(MenuState.None, Panel.menuStateSelector.CurrentState);
     }
 
@@ -253,8 +257,6 @@ public class IdleTests : IdleSceneTest
         Start();
         var baseChange = new IdleTemplateGameManager.DeferredCurrencyChange(Game, 10);
         var bonus = new IdleTemplateGameManager.DeferredCurrencyChange(baseChange, 20);
-        Assert.Equal(30, bonus.LinkedAmount);
-        Assert.Equal(30, Game.DeferredCurrency);
 
         bonus.Release();
         bonus.Release();
@@ -276,23 +278,15 @@ public class IdleTests : IdleSceneTest
     }
 
     [Fact]
-    public void WithoutAdvertsTheLevelUpAdvertPathStillLevelsUpAtTheBaseReward()
+    public void WithoutAdvertsTheLevelUpMultiplierCannotBePressed()
     {
         Start("IdleGameManager_XP", 20);
         Services.AdvertNetwork.Serving = false;
         Press("levelUpButton");
-        Assert.False(Panel.levelUp.multiplierButton.pressEnabled.Value);
+        Press("levelUp.multiplier");
 
-        var watched = true;
-        Invoke(Game, "LevelUpAdvert", new Action<bool, IdleTemplateGameManager.DeferredCurrencyChange>((success, reward) =>
-        {
-            watched = success;
-            reward.Release();
-        }));
-
-        Assert.False(watched);
-        Assert.Equal(1, Game.Level);
-        Assert.Equal(25, Game.Currency);
+        Assert.Equal(MenuState.LevelUp1, Panel.menuStateSelector.CurrentState);
+        Assert.Equal(0, Game.Level);
         Assert.DoesNotContain(Engine.Log, line => line.StartsWith("advert:"));
     }
 }

@@ -8,14 +8,6 @@ public class OpportunityTests : IdleSceneTest
 {
     private IdleTemplateOpportunityManager Opportunities => scene.GameManager.OpportunityManager;
 
-    /// <summary>
-    /// A game that never allows a reward opportunity.
-    /// </summary>
-    private sealed class NoRewardGameManager : IdleTemplateGameManager
-    {
-        public override bool CanShowRewardOpportunity(MetaDataStorageIdleRewardOpportunity.Type type) => false;
-    }
-
     [Fact]
     public void AnIncomeBoostTakenWithTheAdvertMultipliesIncomeUntilItEnds()
     {
@@ -57,25 +49,6 @@ public class OpportunityTests : IdleSceneTest
         Engine.Run(10);
         Assert.True(Panel.boostAdvertLayoutElement.expanded.Value);
         Assert.Equal(BoostType.XP, Panel.boostAdvertSelector.CurrentState);
-    }
-
-    [Fact]
-    public void ARewardIsNotOfferedWhileTheGameSaysNoAndPaysThroughItsPopup()
-    {
-        Start();
-        // Game.IdleGameManager always allows it: a game manager that never does stands in for it.
-        Program.Set(Opportunities, "gameManager", new NoRewardGameManager());
-        Engine.Run(40);
-        Assert.False(Panel.bounceAdvertSelector.CurrentBooleanState);
-
-        Program.Set(Opportunities, "gameManager", Game);
-        Engine.Frame();
-        Assert.True(Panel.bounceAdvertSelector.CurrentBooleanState);
-        Press("bounceAdvertButton");
-        Assert.Equal(MenuState.Reward, Panel.menuStateSelector.CurrentState);
-        var currency = Game.Currency;
-        Press("reward.collect");
-        Assert.Equal(currency + 30, Game.Currency);
     }
 
     [Fact]

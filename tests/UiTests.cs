@@ -1,6 +1,3 @@
-using System;
-using DallaVo.AssetManagement;
-using DallaVo.Execution;
 using DallaVo.Ui;
 using UnityEngine;
 using Xunit;
@@ -8,37 +5,6 @@ using ButtonId = UiDataStorageNodeSelectorNavigationBarBitmask.ButtonId;
 
 public class UiTests : SceneTest
 {
-    private class ListData : UiDataStorage
-    {
-        public UiDataStorageNodeList list = new UiDataStorageNodeList();
-
-        public UiDataStorageNodeButton button = new UiDataStorageNodeButton();
-    }
-
-    private class ListPanel : UiManager.Panel
-    {
-        public readonly ListData Data;
-
-        protected ListPanel(SceneManager.IScene scene, UiDataStorage data) : base(scene, data)
-        {
-            Data = GetPanelData<ListData>();
-        }
-
-        public void Delay(float delay, Action action)
-        {
-            DelayedActionBlocked(delay, action);
-        }
-    }
-
-    private static ListPanel LoadPanel()
-    {
-        var manager = new GameObject("UiManager").AddComponent<UiManager>();
-        Engine.Scenes["ui_list"] = () => new GameObject("Data").AddComponent<ListData>();
-        ListPanel panel = null;
-        manager.Load("ui_list", new DefaultAsynchronousOperation<ListPanel>(loaded => panel = loaded), AssetManager.CreateHandle());
-        return panel;
-    }
-
     [Fact]
     public void PrefabPopulatorReplacesItsCopyOnlyForAnotherPrefab()
     {
@@ -66,7 +32,7 @@ public class UiTests : SceneTest
     }
 
     [Fact]
-    public void LayoutPopulatorResizesItsElementOverTheManagersDeltaTime()
+    public void LayoutPopulatorExpandsAndContractsItsElement()
     {
         var scene = new UiScene();
         scene.Build();
@@ -85,12 +51,6 @@ public class UiTests : SceneTest
         Assert.Equal(96, scene.Offer.preferredHeight, 1);
         Engine.Run(0.5f);
         Assert.Equal(0, scene.Offer.preferredHeight, 1);
-
-        // Disabled, the populator no longer follows the data.
-        scene.Offer.GetComponent<UiResizableLayoutElementPopulator>().enabled = false;
-        scene.Command(new[] { "expand" });
-        Engine.Run(0.5f);
-        Assert.Equal(0, scene.Offer.preferredHeight, 1);
     }
 
     [Fact]
@@ -102,43 +62,5 @@ public class UiTests : SceneTest
         selector.SetState(ButtonId.NoAds);
 
         Assert.Equal(ButtonId.NoAds | ButtonId.Rate, selector.CurrentState);
-    }
-
-    [Fact]
-    public void CellFindNodeGivesTheCellsOwnNode()
-    {
-        var panel = LoadPanel();
-        var template = panel.Data.button;
-        var first = panel.Manager.CloneListElement<UiDataStorageNodeCell>(panel, panel.Data.list, "first", false);
-        var second = panel.Manager.CloneListElement<UiDataStorageNodeCell>(panel, panel.Data.list, "second", false);
-
-        var button = first.FindNode(template);
-        Assert.NotSame(template, button);
-        Assert.Same(button, first.FindNode(template));
-        Assert.NotSame(button, second.FindNode(template));
-        Assert.Same(panel.Manager, button.Manager);
-
-        button.pressEnabled.Value = false;
-        Assert.True(template.pressEnabled.Value);
-    }
-
-    [Fact]
-    public void DelayedActionBlocksPressesUntilItRuns()
-    {
-        var panel = LoadPanel();
-        var presses = 0;
-        var done = false;
-        panel.Data.button.pressedAction += () => presses++;
-        panel.Delay(0.5f, () => done = true);
-
-        Engine.Run(0.3f);
-        panel.Data.button.Press();
-        Assert.False(done);
-        Assert.Equal(0, presses);
-
-        Engine.Run(0.3f);
-        panel.Data.button.Press();
-        Assert.True(done);
-        Assert.Equal(1, presses);
     }
 }

@@ -15,10 +15,8 @@ namespace DallaVo
         /// <summary>
         /// How the debug menu shows an option.
         /// </summary>
-        [Flags]
         public enum OptionFlag
         {
-            None = 0,
             /// <summary>The menu sets the value but does not show it.</summary>
             HideValue = 1 << 0
         }
@@ -33,7 +31,7 @@ namespace DallaVo
 
             public readonly OptionFlag flags;
 
-            public OptionAttribute(string path, OptionFlag flags = OptionFlag.None)
+            public OptionAttribute(string path, OptionFlag flags)
             {
                 this.path = path;
                 this.flags = flags;
@@ -55,7 +53,7 @@ namespace DallaVo
                     if (option != null && option.path == path)
                     {
                         property.SetValue(behaviour, Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture));
-                        Debug.Log("debug: " + path + (option.flags.HasFlag(OptionFlag.HideValue) ? "" : " = " + value));
+                        Debug.Log("debug: " + path);
                         count++;
                     }
                 }

@@ -94,7 +94,6 @@ namespace UnityEngine
             foreach (var b in behaviours.ToArray())
                 if (!b.destroyed && b.gameObject.activeInHierarchy)
                     Call(b, "OnApplicationQuit", null);
-            PlayerPrefs.Save();
         }
 
         public static void Reset()

@@ -13,7 +13,7 @@ namespace UnityEngine
         internal string sceneName;
         public int layer;
 
-        public GameObject(string name = "New Game Object")
+        public GameObject(string name)
         {
             this.name = name;
             components.Add(new Transform { go = this });
@@ -67,17 +67,17 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false)
+        public T GetComponentInChildren<T>()
         {
-            var all = GetComponentsInChildren<T>(includeInactive);
+            var all = GetComponentsInChildren<T>();
             return all.Length > 0 ? all[0] : default(T);
         }
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        public T[] GetComponentsInChildren<T>()
         {
             var list = new List<T>();
-            if (includeInactive || activeInHierarchy)
-                Gather(this, list, includeInactive);
+            if (activeInHierarchy)
+                Gather(this, list);
             return list.ToArray();
         }
 
@@ -92,14 +92,14 @@ namespace UnityEngine
             return default(T);
         }
 
-        static void Gather<T>(GameObject g, List<T> list, bool inactive)
+        static void Gather<T>(GameObject g, List<T> list)
         {
             foreach (var c in g.components)
                 if (c is T)
                     list.Add((T)(object)c);
             foreach (var t in g.transform.children)
-                if (inactive || t.go.active)
-                    Gather(t.go, list, inactive);
+                if (t.go.active)
+                    Gather(t.go, list);
         }
     }
 
@@ -110,8 +110,8 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go.transform;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
+        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
     }
 

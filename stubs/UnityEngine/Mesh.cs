@@ -16,12 +16,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh mesh;
-
-        public Mesh sharedMesh
-        {
-            get { return this.mesh; }
-            set { this.mesh = value; }
-        }
     }
 
     public struct Plane

@@ -85,7 +85,6 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
 
         internal override Vector3[] WorldPoints()
@@ -94,7 +93,7 @@ namespace UnityEngine
             for (int i = 0; i < 8; i++)
             {
                 var corner = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
-                points[i] = this.transform.TransformPoint(this.center + Vector3.Scale(corner, this.size));
+                points[i] = this.transform.TransformPoint(Vector3.Scale(corner, this.size));
             }
             return points;
         }
@@ -102,16 +101,15 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center;
         public float radius = 0.5f;
 
         internal override Vector3[] WorldPoints()
         {
-            Vector3 c = this.transform.TransformPoint(this.center);
+            Vector3 c = this.transform.position;
             float r = 0f;
             foreach (var axis in new[] { Vector3.right, Vector3.up, Vector3.forward })
             {
-                r = Mathf.Max(r, (this.transform.TransformPoint(this.center + axis * this.radius) - c).magnitude);
+                r = Mathf.Max(r, (this.transform.TransformPoint(axis * this.radius) - c).magnitude);
             }
             return new Vector3[] { c - Vector3.one * r, c + Vector3.one * r };
         }

@@ -24,7 +24,7 @@ namespace UnityEngine
                     {
                         var tab = line.IndexOf('\t');
                         if (tab > 0)
-                            values[Unescape(line.Substring(0, tab))] = Unescape(line.Substring(tab + 1));
+                            values[line.Substring(0, tab)] = line.Substring(tab + 1);
                     }
                 }
                 return values;
@@ -45,7 +45,7 @@ namespace UnityEngine
         {
             var text = new StringBuilder();
             foreach (var pair in Values)
-                text.Append(Escape(pair.Key)).Append('\t').Append(Escape(pair.Value)).Append('\n');
+                text.Append(pair.Key).Append('\t').Append(pair.Value).Append('\n');
             File.WriteAllText(path, text.ToString());
         }
 
@@ -62,24 +62,6 @@ namespace UnityEngine
         {
             Values[key] = value;
             Save();
-        }
-
-        static string Escape(string s) => s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r");
-
-        static string Unescape(string s)
-        {
-            var text = new StringBuilder();
-            for (var i = 0; i < s.Length; i++)
-            {
-                var c = s[i];
-                if (c == '\\' && i + 1 < s.Length)
-                {
-                    c = s[++i];
-                    c = c == 't' ? '\t' : c == 'n' ? '\n' : c == 'r' ? '\r' : c;
-                }
-                text.Append(c);
-            }
-            return text.ToString();
         }
     }
 }

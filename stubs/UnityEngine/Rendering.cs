@@ -51,11 +51,6 @@ namespace UnityEngine
                 }
                 return this.current;
             }
-            set
-            {
-                this.current = value;
-                this.own = true;
-            }
         }
 
         public Material sharedMaterial

@@ -1,11 +1,6 @@
 // Stand-in for the Unity engine's scene loading: a scene is a builder in Engine.Scenes, run at once (added to the scenes loaded); the root objects it makes are that scene's.
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode
-    {
-        Additive
-    }
-
     public struct Scene
     {
         internal Scene(string name)
@@ -27,7 +22,7 @@ namespace UnityEngine.SceneManagement
         internal static string loading;
 
         // The root objects that the builder makes belong to the scene.
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        public static void LoadScene(string sceneName)
         {
             var outer = loading;
             loading = sceneName;

@@ -26,7 +26,7 @@ namespace DallaVo.AssetManagement
         /// </summary>
         public static IScene Load(string sceneName)
         {
-            UnityEngine.SceneManagement.SceneManager.LoadScene(sceneName, LoadSceneMode.Additive);
+            UnityEngine.SceneManagement.SceneManager.LoadScene(sceneName);
 
             return new LoadedScene(UnityEngine.SceneManagement.SceneManager.GetSceneByName(sceneName));
         }

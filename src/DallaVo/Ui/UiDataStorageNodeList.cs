@@ -27,15 +27,10 @@ namespace DallaVo.Ui
         public string id;
 
         /// <summary>
-        /// The cell's own copy of a template node, made on first request; null for null.
+        /// The cell's own copy of a template node, made on first request.
         /// </summary>
         public T FindNode<T>(T templateNode) where T : UiDataStorageNode
         {
-            if (templateNode == null)
-            {
-                return null;
-            }
-
             if (this.nodes == null)
             {
                 this.nodes = new Dictionary<UiDataStorageNode, UiDataStorageNode>();
