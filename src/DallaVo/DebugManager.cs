@@ -29,12 +29,12 @@ namespace DallaVo
         {
             public readonly string path;
 
-            public readonly OptionFlag flags;
-
+            /// <summary>
+            /// The flags say how the menu shows the option; the only option hides its value.
+            /// </summary>
             public OptionAttribute(string path, OptionFlag flags)
             {
                 this.path = path;
-                this.flags = flags;
             }
         }
 
