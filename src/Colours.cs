@@ -1,17 +1,17 @@
 using UnityEngine;
 
 /// <summary>
-/// Both colours are static, so every instance of this asset shares them.
+/// The two player agent colours, set on the asset.
 /// </summary>
 public class Colours : ScriptableObject
 {
     [SerializeField]
 
-    public static Color defaultPlayerAgentColour;
+    public Color defaultPlayerAgentColour;
 
     [SerializeField]
 
-    public static Color leaderPlayerAgentColour;
+    public Color leaderPlayerAgentColour;
 
 
 }

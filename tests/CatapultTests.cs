@@ -1,5 +1,6 @@
 using System;
 using DallaVo;
+using DallaVo.Catapult.Managers;
 using DallaVo.Catapult.Views;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -64,6 +65,15 @@ public class CatapultTests : SceneTest
         Assert.True(Vector3.Distance(catapult.forward, -Vector3.right) < 1e-3f);
         Assert.Equal(325f, catapult.GetChild(0).localEulerAngles.x, 1);
         Assert.Equal(25.005, catapult.GetChild(1).localScale.z, 0.001);
+
+        // A new touch far from where the last one moved starts with no velocity.
+        this.Do("lift");
+        var velocities = new System.Collections.Generic.List<Vector2>();
+        InputManager.UpdatedTouchVelocityAction record = velocities.Add;
+        InputManager.OnTouchVelocityUpdate += record;
+        this.Do("touch 100 100");
+        InputManager.OnTouchVelocityUpdate -= record;
+        Assert.Equal(Vector2.zero, Assert.Single(velocities));
     }
 
     [Fact]
@@ -197,6 +207,10 @@ public class CatapultTests : SceneTest
     [Fact]
     public void GravityIsFiveTimesStronger()
     {
+        Assert.Equal(-49.05f, Physics.gravity.y, 3);
+
+        // The scene loaded again sets the same gravity.
+        new GameObject("EnvironmentManager").AddComponent<EnvironmentManager>();
         Assert.Equal(-49.05f, Physics.gravity.y, 3);
     }
 

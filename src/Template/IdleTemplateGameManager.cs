@@ -1374,7 +1374,7 @@ namespace Template
                 {
                     PanelData.reward.collectButton.pressedAction -= onCollect;
                     currencyChange.Release();
-                    DisplayEffect(PanelData.levelUp.collectEffect, PanelData.reward.collectEffectDelay, () => PanelData.menuStateSelector.CurrentState = MenuState.None);
+                    DisplayEffect(PanelData.reward.collectEffect, PanelData.reward.collectEffectDelay, () => PanelData.menuStateSelector.CurrentState = MenuState.None);
                 }
 
                 PanelData.menuStateSelector.CurrentState = MenuState.Reward;

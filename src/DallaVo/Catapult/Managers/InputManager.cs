@@ -112,6 +112,7 @@ namespace DallaVo.Catapult.Managers
                     TouchInputMoved(position);
                     break;
                 case TouchPhase.Ended:
+                case TouchPhase.Canceled:
                     TouchInputUp();
                     break;
             }
@@ -123,6 +124,7 @@ namespace DallaVo.Catapult.Managers
             OnTapDown?.Invoke(position);
 
             startVelocityPos = position;
+            currentVelocityPos = position;
             tapStartPosition = position;
             lastTouchPosition = position;
             SetHapticRoutine();
