@@ -563,7 +563,7 @@ namespace Template
         /// <param name="duration">Duration offline</param>
         protected virtual DeferredCurrencyChange UpdateOfflineEarnings(int offlineTime, int duration)
         {
-            var currentCycles = duration / (float)CycleTime;
+            var currentCycles = duration / CycleTime;
             var baseAmount = Volume * currentCycles * ProductValue;
             var opportunityMultiplier = OpportunityManager.GetOfflineProductMultiplier(offlineTime, duration);
             var amount = baseAmount * opportunityMultiplier;
@@ -727,7 +727,7 @@ namespace Template
             }, "level_up") == false)
             {
                 onComplete?.Invoke(false, LevelUpSkipped());
-            };
+            }
         }
 
         private void OfflineRewardAdvert(DeferredCurrencyChange reward, Action<DeferredCurrencyChange> onSucess)
@@ -828,7 +828,7 @@ namespace Template
 
             if (cost > have)
             {
-                throw new InvalidOperationException($"Insufficient currency to upgrade ornament: " + id + $": have: " + have + $": require: " + cost);
+                throw new InvalidOperationException("Insufficient currency to upgrade ornament: " + id + ": have: " + have + ": require: " + cost);
             }
 
             // The ornament level is saved before Currency is deducted.
@@ -854,7 +854,7 @@ namespace Template
 
             if (cost > have)
             {
-                throw new InvalidOperationException($"Insufficient currency to upgrade: " + idleUpgrade + $": have: " + have + $": require: " + cost);
+                throw new InvalidOperationException("Insufficient currency to upgrade: " + idleUpgrade + ": have: " + have + ": require: " + cost);
             }
 
             var level = GetUpgradeLevel(idleUpgrade, world) + 1;
@@ -1213,7 +1213,7 @@ namespace Template
             {
                 PanelData.levelText.SetNumber(gameManager.Level + 1);
                 PanelData.levelUpSelector.CurrentBooleanState = gameManager.LevelUpAvailable;
-                PanelData.levelUpProgress.Progress = (float)gameManager.LevelUpProgress;
+                PanelData.levelUpProgress.Progress = gameManager.LevelUpProgress;
             }
 
             private void DisplayEffect(UiDataStorageNodeParticlePrefab particlePrefab, UiDataStorageNodeFloatValue delay, Action action)
@@ -1264,19 +1264,19 @@ namespace Template
                 void finish()
                 {
                     PanelData.menuStateSelector.CurrentState = MenuState.None;
-                    PanelData.levelUp.collectButton.pressedAction -= onLevelUpReward1;
-                    PanelData.levelUp.multiplierButton.pressedAction -= onLevelUpReward2;
+                    PanelData.levelUp.collectButton.pressedAction -= onCollect;
+                    PanelData.levelUp.multiplierButton.pressedAction -= onAdvert;
                     gameManager.OnVideoRewardAvailable -= onAdAvailable;
                 }
                 
-                void onLevelUpReward1()
+                void onCollect()
                 {
                     gameManager.LevelUp(() => DisplayEffect(PanelData.levelUp.collectEffect, PanelData.levelUp.collectEffectDelay, finish));
                 }
                 
                 // The popup handlers are removed before the advert runs, so the collect button
                 // cannot level up a second time while the advert is open.
-                void onLevelUpReward2()
+                void onAdvert()
                 {
                     finish();
                     gameManager.LevelUpAdvert((success, reward) =>
@@ -1306,8 +1306,8 @@ namespace Template
                     PanelData.levelUp.multiplierButton.pressEnabled.Value = gameManager.CanShowVideoReward;
                 }
 
-                PanelData.levelUp.collectButton.pressedAction += onLevelUpReward1;
-                PanelData.levelUp.multiplierButton.pressedAction += onLevelUpReward2;
+                PanelData.levelUp.collectButton.pressedAction += onCollect;
+                PanelData.levelUp.multiplierButton.pressedAction += onAdvert;
                 PanelData.levelUp.rewardText.SetNumber(gameManager.LevelUpReward);
                 PanelData.levelMultiplierText.SetNumber(gameManager.LevelUpAdvertMultiplier);
 
@@ -1335,9 +1335,8 @@ namespace Template
 
             private void EnableRandomAdvert(bool enabled = true)
             {
-                var available = enabled;
-                PanelData.bounceAdvertSelector.CurrentBooleanState = available;
-                PanelData.bounceAdvertButton.pressEnabled.Value = available;
+                PanelData.bounceAdvertSelector.CurrentBooleanState = enabled;
+                PanelData.bounceAdvertButton.pressEnabled.Value = enabled;
             }
 
             private void OnRewardOpportunityPressed()
@@ -1417,7 +1416,7 @@ namespace Template
                     case MetaDataStorageIdleMultiplierOpportunity multiplierOpportunity:
                         ShowMultiplierTimer();
                         break;
-                    case MetaDataStorageIdleBoostOpportunity multiplierOpportunity:
+                    case MetaDataStorageIdleBoostOpportunity boostOpportunity:
                         PanelData.boostProgress.progressValue.Value = 0;
                         break;
                 }
@@ -1430,7 +1429,7 @@ namespace Template
                     case MetaDataStorageIdleMultiplierOpportunity multiplierOpportunity:
                         PanelData.multiplierAdvertLayoutElement.expanded.Value = false;
                         break;
-                    case MetaDataStorageIdleBoostOpportunity multiplierOpportunity:
+                    case MetaDataStorageIdleBoostOpportunity boostOpportunity:
                         PanelData.boostAdvertLayoutElement.expanded.Value = false;
                         break;
                     case MetaDataStorageIdleRewardOpportunity randomRewardOpportunity when randomRewardOpportunity.type == MetaDataStorageIdleRewardOpportunity.Type.Random:
@@ -1446,11 +1445,11 @@ namespace Template
                     case MetaDataStorageIdleMultiplierOpportunity multiplierOpportunity:
                         ShowMultiplierOffer(opportunity);
                         break;
-                    case MetaDataStorageIdleBoostOpportunity multiplierOpportunity:
-                        ShowBoostOffer((MetaDataStorageIdleBoostOpportunity)opportunity);
+                    case MetaDataStorageIdleBoostOpportunity boostOpportunity:
+                        ShowBoostOffer(boostOpportunity);
                         break;
                     case MetaDataStorageIdleRewardOpportunity randomRewardOpportunity when randomRewardOpportunity.type == MetaDataStorageIdleRewardOpportunity.Type.Random:
-                        ShowRandomRewardOffer((MetaDataStorageIdleRewardOpportunity)opportunity);
+                        ShowRandomRewardOffer(randomRewardOpportunity);
                         break;
                 }
             }
@@ -1782,9 +1781,7 @@ namespace Template
 
                 public void Update(int level)
                 {
-                    var subtitle = GameManager.GetUpgradeSubtitle(Upgrade, out var subtitleString);
-
-                    if (subtitle)
+                    if (GameManager.GetUpgradeSubtitle(Upgrade, out var subtitleString))
                     {
                         SubtitleString = subtitleString;
                     }
