@@ -89,7 +89,7 @@ public class BlockTarget : MonoBehaviour
             x = x + blockScale;
         }
 
-        meshToBlockify.transform.transform.gameObject.SetActive(false);
+        meshToBlockify.gameObject.SetActive(false);
     }
  
 

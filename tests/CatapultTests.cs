@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The catapult game (jobs 1-9 and 22) through the scene that the example builds, then the rules
+/// The catapult game through the scene that the example builds, then the rules
 /// they rest on.
 /// </summary>
 public class CatapultTests : SceneTest

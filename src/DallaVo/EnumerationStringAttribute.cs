@@ -6,7 +6,7 @@ namespace DallaVo
 {
     public class EnumerationStringAttribute : PropertyAttribute
     {
-        #region publi
+        #region public
         public readonly string[] Names;
 
         /// <summary>

@@ -105,9 +105,8 @@ namespace DallaVo.Catapult.Views
 
         private void SetDeathColour()
         {
-            var target = Color.white;
             // Accessing .material creates a per-instance copy, so only this enemy changes colour.
-            GetComponentInChildren<Renderer>().material.DOColor(target, 1f);
+            GetComponentInChildren<Renderer>().material.DOColor(Color.white, 1f);
         }
 
         public void ThrowEnemy(Vector3 direction, float force)
