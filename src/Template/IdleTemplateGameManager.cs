@@ -655,7 +655,7 @@ namespace Template
         /// </summary>
         private void LevelUp(Action completionAction)
         {
-            if (ShowInterstitial(BaseTemplateGameManager.AdvertServedReason.LevelUp, () =>
+            if (ShowInterstitial(AdvertServedReason.LevelUp, () =>
             {
                 LevelUp(LevelUpReward).Release();
                 completionAction?.Invoke();
@@ -774,7 +774,7 @@ namespace Template
             }
         }
 
-        [DallaVo.DebugManager.Option("Idle Template/Add Money", DallaVo.DebugManager.OptionFlag.HideValue)]
+        [DebugManager.Option("Idle Template/Add Money", DebugManager.OptionFlag.HideValue)]
         public double DebugMoney
         {
             set => Currency += value;
@@ -838,7 +838,7 @@ namespace Template
             Currency -= cost;
             LogCurrencySink(OrnamentKey, id, cost);
             AnalyticsManager.LogIdleUpgrade(OrnamentKey, id, level, cost);
-            ShowInterstitial(BaseTemplateGameManager.AdvertServedReason.Ornament);
+            ShowInterstitial(AdvertServedReason.Ornament);
             OrnamentLevelHasChanged?.Invoke(GetOrnamentTuple(id, world), level);
         }
 
@@ -864,7 +864,7 @@ namespace Template
             var id = idleUpgrade.ToString();
             LogCurrencySink(UpgradeKey, id, cost);
             AnalyticsManager.LogIdleUpgrade(UpgradeKey, id, level, cost);
-            ShowInterstitial(BaseTemplateGameManager.AdvertServedReason.Upgrade);
+            ShowInterstitial(AdvertServedReason.Upgrade);
             UpgradeHasChangedLevel?.Invoke(idleUpgrade, level);
         }
 

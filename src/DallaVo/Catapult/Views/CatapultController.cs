@@ -103,13 +103,13 @@ namespace DallaVo.Catapult.Views
         private void UpdateGuide(float y)
         {
             // Unlike power, this uses the signed value. A negative value clamps to guideScaleMin.
-            var zScale = Mathf.Lerp(guideScaleMin, guideScaleMax, (y));
+            var zScale = Mathf.Lerp(guideScaleMin, guideScaleMax, y);
             guide.localScale = new Vector3(1, 1, zScale);
         }
 
         private void SetCatapultArmRotation(float y)
         {
-            catapultArm.transform.localEulerAngles = Vector3.Lerp(minimumArmExtension, maximumArmExtension, Mathf.Abs(y));
+            catapultArm.localEulerAngles = Vector3.Lerp(minimumArmExtension, maximumArmExtension, Mathf.Abs(y));
         }
 
         private void SetCataupultRotation(float x)
@@ -142,7 +142,7 @@ namespace DallaVo.Catapult.Views
             {
                 // The projectile is released only when the 0.05 s swing-back finishes, so it
                 // leaves from the arm's resting pose.
-                catapultArm.transform.DOLocalRotate(minimumArmExtension, 0.05f, RotateMode.Fast)
+                catapultArm.DOLocalRotate(minimumArmExtension, 0.05f, RotateMode.Fast)
                     .SetEase(Ease.InOutSine)
                     .OnComplete(() =>
                     {
